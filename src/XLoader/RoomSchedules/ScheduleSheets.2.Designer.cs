@@ -1,0 +1,133 @@
+#pragma warning disable CA1416 // Validate platform compatibility
+
+namespace XLoader.RoomSchedules
+{
+    partial class ScheduleSheets
+    {
+        /// <summary>
+        ///  Required designer variable.
+        /// </summary>
+        private System.ComponentModel.IContainer components = null;
+
+        /// <summary>
+        ///  Clean up any resources being used.
+        /// </summary>
+        /// <param name="disposing">true if managed resources should be disposed; otherwise, false.</param>
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && (components != null))
+            {
+                components.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+
+        #region Windows Form Designer generated code
+
+        /// <summary>
+        ///  Required method for Designer support - do not modify
+        ///  the contents of this method with the code editor.
+        /// </summary>
+        private void InitializeComponent()
+        {
+            System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(ScheduleSheets));
+            label6 = new System.Windows.Forms.Label();
+            cbParameter = new System.Windows.Forms.ComboBox();
+            btCancel = new System.Windows.Forms.Button();
+            btCreate = new System.Windows.Forms.Button();
+            label1 = new System.Windows.Forms.Label();
+            lbSheetStart = new System.Windows.Forms.Label();
+            SuspendLayout();
+            // 
+            // label6
+            // 
+            label6.Anchor = System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Right;
+            label6.AutoSize = true;
+            label6.Location = new System.Drawing.Point(161, 12);
+            label6.Name = "label6";
+            label6.Size = new System.Drawing.Size(140, 13);
+            label6.TabIndex = 24;
+            label6.Text = "Schedules filter by value on:";
+            // 
+            // cbParameter
+            // 
+            cbParameter.Anchor = System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Right;
+            cbParameter.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
+            cbParameter.FormattingEnabled = true;
+            cbParameter.Location = new System.Drawing.Point(164, 35);
+            cbParameter.Name = "cbParameter";
+            cbParameter.Size = new System.Drawing.Size(263, 21);
+            cbParameter.TabIndex = 23;
+            // 
+            // btCancel
+            // 
+            btCancel.Anchor = System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right;
+            btCancel.Location = new System.Drawing.Point(357, 83);
+            btCancel.Name = "btCancel";
+            btCancel.Size = new System.Drawing.Size(70, 23);
+            btCancel.TabIndex = 29;
+            btCancel.Text = "Close";
+            btCancel.UseVisualStyleBackColor = true;
+            btCancel.Click += btCancel_Click;
+            // 
+            // btCreate
+            // 
+            btCreate.Anchor = System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right;
+            btCreate.Location = new System.Drawing.Point(281, 83);
+            btCreate.Name = "btCreate";
+            btCreate.Size = new System.Drawing.Size(70, 23);
+            btCreate.TabIndex = 30;
+            btCreate.Text = "Create";
+            btCreate.UseVisualStyleBackColor = true;
+            btCreate.Click += btCreate_Click;
+            // 
+            // label1
+            // 
+            label1.AutoSize = true;
+            label1.Location = new System.Drawing.Point(12, 12);
+            label1.Name = "label1";
+            label1.Size = new System.Drawing.Size(119, 13);
+            label1.TabIndex = 31;
+            label1.Text = "Sheet numbers start on:";
+            // 
+            // lbSheetStart
+            // 
+            lbSheetStart.AutoSize = true;
+            lbSheetStart.Font = new System.Drawing.Font("Microsoft Sans Serif", 8.25F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point);
+            lbSheetStart.Location = new System.Drawing.Point(12, 38);
+            lbSheetStart.Name = "lbSheetStart";
+            lbSheetStart.Size = new System.Drawing.Size(11, 13);
+            lbSheetStart.TabIndex = 32;
+            lbSheetStart.Text = "-";
+            // 
+            // ScheduleSheets
+            // 
+            AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
+            AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
+            ClientSize = new System.Drawing.Size(439, 118);
+            Controls.Add(lbSheetStart);
+            Controls.Add(label1);
+            Controls.Add(btCreate);
+            Controls.Add(btCancel);
+            Controls.Add(label6);
+            Controls.Add(cbParameter);
+            Icon = (System.Drawing.Icon)resources.GetObject("$this.Icon");
+            MaximizeBox = false;
+            MinimizeBox = false;
+            Name = "ScheduleSheets";
+            Text = "Create Schedule Sheets";
+            FormClosing += ScheduleSheets_FormClosing;
+            Load += TypeDrawings_Load;
+            ResumeLayout(false);
+            PerformLayout();
+        }
+
+        #endregion
+        private System.Windows.Forms.Label label6;
+        private System.Windows.Forms.ComboBox cbParameter;
+        private System.Windows.Forms.Button btCancel;
+        private System.Windows.Forms.Button btCreate;
+        private System.Windows.Forms.Label label1;
+        private System.Windows.Forms.Label lbSheetStart;
+    }
+}
