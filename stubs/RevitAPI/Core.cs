@@ -24,6 +24,8 @@ namespace Autodesk.Revit.DB
         public override string ToString() => Value.ToString();
         public static bool operator ==(ElementId a, ElementId b) => a is null ? b is null : a.Equals(b);
         public static bool operator !=(ElementId a, ElementId b) => !(a == b);
+        public static bool operator <(ElementId a, ElementId b) => a.Value < b.Value;
+        public static bool operator >(ElementId a, ElementId b) => a.Value > b.Value;
     }
 
     public class APIObject : IDisposable
@@ -46,6 +48,10 @@ namespace Autodesk.Revit.DB
         public CategoryNameMap SubCategories { get; } = new CategoryNameMap();
         public Material Material { get; set; }
         public Color LineColor { get; set; } = new Color(0, 0, 0);
+        public bool IsVisibleInUI => CategoryType != CategoryType.Internal;
+        public void SetLineWeight(int weight, GraphicsStyleType t) { }
+        public void SetLinePatternId(ElementId id, GraphicsStyleType t) { }
+        public int? GetLineWeight(GraphicsStyleType t) => 1;
         public GraphicsStyle GetGraphicsStyle(GraphicsStyleType t) => null;
         public static Category GetCategory(Document doc, BuiltInCategory bic) => GetCategory(doc, new ElementId(bic));
         public static Category GetCategory(Document doc, ElementId id)
@@ -63,7 +69,7 @@ namespace Autodesk.Revit.DB
     {
         readonly Dictionary<string, Category> map = new Dictionary<string, Category>();
         public bool Contains(string name) => map.ContainsKey(name);
-        public Category get_Item(string name) => map[name];
+        public Category this[string name] => map.TryGetValue(name, out var c) ? c : null;
         public void Insert(string name, Category c) => map[name] = c;
         public int Size => map.Count;
         public IEnumerator<Category> GetEnumerator() => map.Values.GetEnumerator();
@@ -78,10 +84,10 @@ namespace Autodesk.Revit.DB
             parent.SubCategories.Insert(name, c);
             return c;
         }
-        public Category get_Item(BuiltInCategory bic) => Category.GetCategory(null, bic);
+        public Category this[BuiltInCategory bic] => Category.GetCategory(null, bic);
     }
 
-    public class Settings { public Categories Categories { get; } = new Categories(); }
+    public class DocumentSettings { public Categories Categories { get; } = new Categories(); }
 
     public abstract class Definition
     {
@@ -211,6 +217,9 @@ namespace Autodesk.Revit.DB
         public void SetEntity(Entity entity) { Document?.CheckModifiable(); entities[entity.Schema.GUID] = entity; Document?.Changed("stored " + entity.Schema.SchemaName + " on " + Name + " (" + Id + ")"); }
         public bool DeleteEntity(Schema schema) => entities.Remove(schema.GUID);
         public IList<Guid> GetEntitySchemaGuids() => entities.Keys.ToList();
+        public GeometryObject GetGeometryObjectFromReference(Reference r) => null;
+        public DesignOption DesignOption { get; set; }
+        public bool IsHidden(View view) => view.Hidden.Contains(Id);
         public IList<ElementId> GetDependentElements(ElementFilter filter) =>
             Document.Elements.Where(e => (e.OwnerViewId == Id || e.HostId == Id) && (filter == null || filter.PassesFilter(e))).Select(e => e.Id).ToList();
         public ElementId HostId { get; set; } = ElementId.InvalidElementId;

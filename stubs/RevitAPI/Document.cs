@@ -29,8 +29,9 @@ namespace Autodesk.Revit.DB
         public bool IsFamilyDocument { get; set; }
         public Creation.Document Create { get; }
         public Creation.FamilyItemFactory FamilyCreate { get; }
-        public Settings Settings { get; } = new Settings();
-        public BindingMap ParameterBindings { get; } = new BindingMap();
+        public DocumentSettings Settings { get; } = new DocumentSettings();
+        public BindingMap ParameterBindings => bindings ??= new BindingMap(this);
+        BindingMap bindings;
         public ProjectInfo ProjectInformation => elements.OfType<ProjectInfo>().FirstOrDefault();
         public View ActiveView { get; set; }
 
@@ -81,7 +82,16 @@ namespace Autodesk.Revit.DB
             if (p == null) throw new Exceptions.ArgumentException("The parameter is not in the document.");
             return p.StorageType;
         }
+        public bool Close() => true;
         public bool Close(bool save) => true;
+        public void SaveAs(string path) => PathName = path;
+        public Family LoadFamily(Document target)
+        {
+            var f = new Family(target) { Name = Title };
+            target.Add(f);
+            target.Add(new FamilySymbol(target) { Family = f, Name = Title, FamilyName = Title });
+            return f;
+        }
         public void Dispose() { }
     }
 
@@ -135,6 +145,9 @@ namespace Autodesk.Revit.DB
             return status = TransactionStatus.RolledBack;
         }
         public TransactionStatus GetStatus() => status;
+        FailureHandlingOptions failureOptions = new FailureHandlingOptions();
+        public FailureHandlingOptions GetFailureHandlingOptions() => failureOptions;
+        public void SetFailureHandlingOptions(FailureHandlingOptions o) => failureOptions = o;
         public bool HasStarted() => status == TransactionStatus.Started;
         public bool HasEnded() => status == TransactionStatus.Committed || status == TransactionStatus.RolledBack;
         public void Dispose() { if (status == TransactionStatus.Started) RollBack(); }
@@ -169,4 +182,45 @@ namespace Autodesk.Revit.Exceptions
     public class ModificationOutsideTransactionException : InvalidOperationException { public ModificationOutsideTransactionException(string m) : base(m) { } }
     public class ArgumentException : ApplicationException { public ArgumentException(string m) : base(m) { } }
     public class OperationCanceledException : ApplicationException { public OperationCanceledException(string m) : base(m) { } }
+}
+
+namespace Autodesk.Revit.DB
+{
+    public enum FailureProcessingResult { Continue, ProceedWithCommit, ProceedWithRollBack, WaitForUserInput }
+    public enum FailureSeverity { None, Warning, Error, DocumentCorruption }
+    public interface IFailuresPreprocessor { FailureProcessingResult PreprocessFailures(FailuresAccessor failuresAccessor); }
+    public class FailureDefinitionId
+    {
+        readonly Guid guid;
+        public FailureDefinitionId(Guid g) { guid = g; }
+        public override bool Equals(object obj) => obj is FailureDefinitionId f && f.guid == guid;
+        public override int GetHashCode() => guid.GetHashCode();
+        public static bool operator ==(FailureDefinitionId a, FailureDefinitionId b) => Equals(a, b);
+        public static bool operator !=(FailureDefinitionId a, FailureDefinitionId b) => !Equals(a, b);
+    }
+    public static class BuiltInFailures
+    {
+        public static class OverlapFailures { public static FailureDefinitionId DuplicateInstances { get; } = new FailureDefinitionId(new Guid("00000000-0000-0000-0000-000000000001")); }
+    }
+    public class FailureMessageAccessor
+    {
+        internal FailureDefinitionId id;
+        public FailureDefinitionId GetFailureDefinitionId() => id;
+        public FailureSeverity GetSeverity() => FailureSeverity.Warning;
+        public string GetDescriptionText() => "";
+    }
+    /// <summary>The stand-in raises no failures, so the list is empty.</summary>
+    public class FailuresAccessor
+    {
+        readonly List<FailureMessageAccessor> messages = new List<FailureMessageAccessor>();
+        public IList<FailureMessageAccessor> GetFailureMessages() => messages;
+        public void DeleteWarning(FailureMessageAccessor m) => messages.Remove(m);
+        public void DeleteAllWarnings() => messages.Clear();
+    }
+    public class FailureHandlingOptions
+    {
+        internal IFailuresPreprocessor preprocessor;
+        public FailureHandlingOptions SetFailuresPreprocessor(IFailuresPreprocessor p) { preprocessor = p; return this; }
+        public FailureHandlingOptions SetClearAfterRollback(bool b) => this;
+    }
 }

@@ -29,11 +29,11 @@ namespace Autodesk.Revit.DB
         public Element SuperComponent => null;
     }
     public class AnnotationSymbol : FamilyInstance { public AnnotationSymbol(Document d) : base(d) { } }
-    public class Floor : Element { public Floor(Document d) : base(d) { } }
+    public class Floor : HostObject { public Floor(Document d) : base(d) { } }
     public class Ceiling : Element { public Ceiling(Document d) : base(d) { } }
     public class RoofBase : Element { public RoofBase(Document d) : base(d) { } }
-    public class Wall : Element { public Wall(Document d) : base(d) { } public WallType WallType => Document.GetElement(TypeId) as WallType; public double Width { get; set; } }
-    public class WallType : ElementType { public WallType(Document d) : base(d) { } }
+    public class Wall : HostObject { public Wall(Document d) : base(d) { } public WallType WallType => Document.GetElement(TypeId) as WallType; public double Width { get; set; } }
+    public class WallType : ElementType { public WallType(Document d) : base(d) { } public WallFunction Function { get; set; } public WallKind Kind { get; set; } public double Width { get; set; } }
     public class HostObject : Element { public HostObject(Document d) : base(d) { } }
     public class Opening : Element
     {
@@ -47,12 +47,15 @@ namespace Autodesk.Revit.DB
         public Level(Document d) : base(d) { }
         public double Elevation { get; set; }
         public double ProjectElevation => Elevation;
+        public Reference GetPlaneReference() => new Reference(this);
+        public IList<Curve> GetCurvesInView(DatumExtentType t, View view) => new List<Curve>();
     }
     public class Material : Element
     {
         public Material(Document d) : base(d) { }
         public Color Color { get; set; } = new Color(127, 127, 127);
         public int Transparency { get; set; }
+        public bool UseRenderAppearanceForShading { get; set; }
         public ElementId SurfaceForegroundPatternId { get; set; } = ElementId.InvalidElementId;
         public Color SurfaceForegroundPatternColor { get; set; }
         public static ElementId Create(Document doc, string name) { doc.CheckModifiable(); var m = new Material(doc) { Name = name }; doc.Add(m); return m.Id; }
@@ -65,6 +68,7 @@ namespace Autodesk.Revit.DB
         public Plane Plane { get; set; }
         public Plane GetPlane() => Plane;
         public static SketchPlane Create(Document doc, Plane plane) { var s = new SketchPlane(doc) { Plane = plane }; doc.Add(s); return s; }
+        public static SketchPlane Create(Document doc, Reference r) => Create(doc, Plane.CreateByNormalAndOrigin(XYZ.BasisZ, XYZ.Zero));
         public static SketchPlane Create(Document doc, ElementId levelId) => Create(doc, Plane.CreateByNormalAndOrigin(XYZ.BasisZ, new XYZ(0, 0, (doc.GetElement(levelId) as Level)?.Elevation ?? 0)));
     }
 
@@ -72,9 +76,11 @@ namespace Autodesk.Revit.DB
     {
         public CurveElement(Document d) : base(d) { }
         public Curve GeometryCurve { get => (Location as LocationCurve)?.Curve; set => Location = new LocationCurve { Curve = value }; }
-        public GraphicsStyle LineStyle { get; set; }
+        public Element LineStyle { get; set; }
         public SketchPlane SketchPlane { get; set; }
         public CurveElementType CurveElementType => CurveElementType.ModelCurve;
+        public ICollection<ElementId> GetLineStyleIds() => Document.Elements.OfType<GraphicsStyle>().Select(g => g.Id).ToList();
+        public bool IsReferenceLine { get; set; }
         public override BoundingBoxXYZ get_BoundingBox(View view)
         {
             if (GeometryCurve == null) return base.get_BoundingBox(view);
@@ -87,7 +93,7 @@ namespace Autodesk.Revit.DB
     public class DetailCurve : CurveElement { public DetailCurve(Document d) : base(d) { } }
     public class DetailLine : DetailCurve { public DetailLine(Document d) : base(d) { } }
     public class CurveByPoints : CurveElement { public CurveByPoints(Document d) : base(d) { } }
-    public class Form : Element { public Form(Document d) : base(d) { } }
+    public class Form : Element { public Form(Document d) : base(d) { } public bool AreProfilesConstrained { get; set; } }
 
     public class SpatialElementBoundaryOptions
     {
@@ -271,7 +277,14 @@ namespace Autodesk.Revit.DB
         public Transform GetTotalTransform() => Transform;
         public Transform GetTransform() => Transform;
     }
-    public class RevitLinkType : ElementType { public RevitLinkType(Document d) : base(d) { } }
+    public class RevitLinkType : ElementType
+    {
+        public RevitLinkType(Document d) : base(d) { }
+        public bool LocallyUnloaded { get; set; }
+        public bool IsExternalFileReference() => true;
+        public ExternalFileReference GetExternalFileReference() => new ExternalFileReference { Status = LocallyUnloaded ? LinkedFileStatus.Unloaded : LinkedFileStatus.Loaded };
+    }
+    public class ExternalFileReference { internal LinkedFileStatus Status; public LinkedFileStatus GetLinkedFileStatus() => Status; }
 
     public static class LabelUtils
     {
@@ -308,7 +321,7 @@ namespace Autodesk.Revit.DB
         public static IList<ElementId> GetInstancePlacementPointElementRefIds(FamilyInstance f) => new List<ElementId>();
     }
 
-    public static class ExporterIFCUtils
+    public static class ExporterIFCUtils_Unused
     {
         public static IList<CurveLoop> GetRoomBoundaryAsCurveLoopArray(SpatialElement e, SpatialElementBoundaryOptions o, bool sort) => e.Boundary;
     }

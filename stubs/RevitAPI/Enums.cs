@@ -33,4 +33,10 @@ namespace Autodesk.Revit.DB
     public enum ViewFamily { Invalid, FloorPlan, ThreeDimensional, Schedule, Sheet, Drafting }
     public enum CurveElementType { Invalid, ModelCurve, DetailCurve }
     public enum UnitSystem { Imperial, Metric }
+    public enum LinkedFileStatus { Invalid, Loaded, Unloaded, NotFound, LocallyUnloaded }
+    public enum WallFunction { Interior, Exterior, Foundation, Retaining, Soffit, CoreShaft }
+    public enum WallKind { Unknown, Basic, Curtain, Stacked }
+    public enum DatumExtentType { Model, ViewSpecific }
+    public enum DisplayStyle { Undefined, Wireframe, HLR, Shading, ShadingWithEdges, Realistic }
+    public enum AdaptivePointType { PlacementPoint, ShapeHandlePoint, ReferencePoint }
 }

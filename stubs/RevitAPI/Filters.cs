@@ -45,6 +45,7 @@ namespace Autodesk.Revit.DB
     {
         readonly HashSet<ElementId> ids;
         public ExclusionFilter(ICollection<ElementId> ids) { this.ids = new HashSet<ElementId>(ids); }
+        public ICollection<ElementId> GetIdsToExclude() => ids.ToList();
         protected override bool Test(Element e) => !ids.Contains(e.Id);
     }
     public class ElementIsElementTypeFilter : ElementQuickFilter

@@ -111,6 +111,7 @@ namespace Autodesk.Revit.DB
         public bool IsBound => true;
         public abstract XYZ Evaluate(double p, bool normalized);
         public abstract Curve CreateTransformed(Transform t);
+        public Transform ComputeDerivatives(double p, bool normalized) { var d = (GetEndPoint(1) - GetEndPoint(0)).Normalize(); var z = Math.Abs(d.Z) < 0.9 ? d.CrossProduct(XYZ.BasisZ).CrossProduct(d) : XYZ.BasisX; return new Transform { Origin = Evaluate(p, normalized), BasisX = d, BasisZ = z }; }
         public Curve CreateReversed() => Line.CreateBound(GetEndPoint(1), GetEndPoint(0));
         public Curve CreateOffset(double d, XYZ normal)
         {
@@ -207,7 +208,7 @@ namespace Autodesk.Revit.DB
         readonly List<IntersectionResult> items = new List<IntersectionResult>();
         internal void Add(IntersectionResult r) => items.Add(r);
         public int Size => items.Count;
-        public IntersectionResult get_Item(int i) => items[i];
+        public IntersectionResult this[int i] => items[i];
         public IEnumerator<IntersectionResult> GetEnumerator() => items.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
@@ -269,8 +270,10 @@ namespace Autodesk.Revit.DB
     {
         internal readonly List<ReferencePoint> items = new List<ReferencePoint>();
         public void Append(ReferencePoint p) => items.Add(p);
+        public int Size => items.Count;
+        public ReferencePoint this[int i] => items[i];
     }
-    public class ReferencePoint : Element { public ReferencePoint(Document d) : base(d) { } public XYZ Position { get; set; } public Reference GetCoordinatePlaneReferenceXY() => new Reference(this); }
+    public class ReferencePoint : Element { public ReferencePoint(Document d) : base(d) { } public XYZ Position { get; set; } public Reference GetCoordinatePlaneReferenceXY() => new Reference(this); public Reference GetCoordinatePlaneReferenceXZ() => new Reference(this); public Reference GetCoordinatePlaneReferenceYZ() => new Reference(this); public void SetCoordinateSystem(Transform t) => Position = t.Origin; }
 
     public class Edge : GeometryObject
     {
@@ -278,6 +281,7 @@ namespace Autodesk.Revit.DB
         public Edge(Curve c) { curve = c; }
         public Curve AsCurve() => curve;
         public double ApproximateLength => curve.Length;
+        public XYZ Evaluate(double p) => curve.Evaluate(p, true);
     }
     public class EdgeArray : IEnumerable<Edge>
     {
@@ -323,7 +327,7 @@ namespace Autodesk.Revit.DB
         internal readonly List<Face> items = new List<Face>();
         public int Size => items.Count;
         public bool IsEmpty => items.Count == 0;
-        public Face get_Item(int i) => items[i];
+        public Face this[int i] => items[i];
         public IEnumerator<Face> GetEnumerator() => items.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
@@ -407,6 +411,11 @@ namespace Autodesk.Revit.DB
     public static class BooleanOperationsUtils
     {
         public static Solid ExecuteBooleanOperation(Solid a, Solid b, BooleanOperationsType t) => a.Volume >= b.Volume ? a : b;
+        /// <summary>Union of prisms is kept as the larger one, enough for the zone heights the add-in reads.</summary>
+        public static void ExecuteBooleanOperationModifyingOriginalSolid(Solid a, Solid b, BooleanOperationsType t)
+        {
+            if (b.Volume > a.Volume) { a.profile = b.profile; a.height = b.height; a.direction = b.direction; }
+        }
     }
 
     public class GeometryInstance : GeometryObject
@@ -416,6 +425,7 @@ namespace Autodesk.Revit.DB
         public Transform Transform => transform;
         public GeometryElement GetInstanceGeometry() => new GeometryElement(symbolGeometry.OfType<Solid>().Select(s => (GeometryObject)s.CreateTransformed(transform)).ToArray());
         public GeometryElement GetSymbolGeometry() => symbolGeometry;
+        public GeometryElement GetSymbolGeometry(Transform t) => symbolGeometry.GetTransformed(t);
         public GeometryElement SymbolGeometry => symbolGeometry;
     }
 
@@ -450,5 +460,7 @@ namespace Autodesk.Revit.DB
         public ElementId ElementId { get; }
         public ElementId LinkedElementId => ElementId.InvalidElementId;
         public XYZ GlobalPoint { get; set; }
+        public string ConvertToStableRepresentation(Document doc) => ElementId.ToString();
+        public static Reference ParseFromStableRepresentation(Document doc, string s) => new Reference(doc.GetElement(new ElementId(long.Parse(s))));
     }
 }

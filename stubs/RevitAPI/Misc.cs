@@ -79,12 +79,31 @@ namespace Autodesk.Revit.DB
     public class BindingMap : IEnumerable<KeyValuePair<Definition, Binding>>
     {
         readonly Dictionary<Definition, Binding> map = new Dictionary<Definition, Binding>();
+        readonly Document doc;
+        internal BindingMap(Document d) { doc = d; }
+        /// <summary>Gives each element of the bound categories the parameter, as the host does.</summary>
+        void Apply(Definition d, Binding b)
+        {
+            doc.CheckModifiable();
+            var spe = doc.Elements.OfType<SharedParameterElement>().FirstOrDefault(p => p.Name == d.Name);
+            if (spe == null)
+            {
+                spe = new SharedParameterElement(doc) { Name = d.Name, GuidValue = (d as ExternalDefinition)?.GUID ?? Guid.NewGuid(), Definition = new InternalDefinition { Name = d.Name, DataType = d.GetDataType() } };
+                spe.Definition.Id = spe.Id;
+                doc.Add(spe);
+            }
+            var t = d.GetDataType();
+            var storage = t == SpecTypeId.String.Text || t == SpecTypeId.String.MultilineText ? StorageType.String : t == SpecTypeId.Boolean.YesNo || t == SpecTypeId.Int ? StorageType.Integer : StorageType.Double;
+            var cats = new HashSet<ElementId>(((ElementBinding)b).Categories.Select(c => c.Id));
+            foreach (var e in doc.Elements.Where(e => e.Category != null && cats.Contains(e.Category.Id) && e.LookupParameter(d.Name) == null && (b is TypeBinding) == (e is ElementType)).ToList())
+                e.AddParameter(spe.Definition, storage, null).GUID = spe.GuidValue;
+            doc.Changed("bound parameter " + d.Name);
+        }
         public Binding this[Definition d] { get => map.TryGetValue(d, out var b) ? b : map.FirstOrDefault(x => x.Key.Name == d.Name).Value; }
-        public Binding get_Item(Definition d) => this[d];
         public bool Contains(Definition d) => this[d] != null;
-        public bool Insert(Definition d, Binding b) { if (Contains(d)) return false; map[d] = b; return true; }
+        public bool Insert(Definition d, Binding b) { if (Contains(d)) return false; map[d] = b; Apply(d, b); return true; }
         public bool Insert(Definition d, Binding b, ForgeTypeId group) => Insert(d, b);
-        public bool ReInsert(Definition d, Binding b) { map[d] = b; return true; }
+        public bool ReInsert(Definition d, Binding b) { map[d] = b; Apply(d, b); return true; }
         public bool ReInsert(Definition d, Binding b, ForgeTypeId group) => ReInsert(d, b);
         public bool Remove(Definition d) => map.Remove(d);
         public int Size => map.Count;
@@ -115,8 +134,7 @@ namespace Autodesk.Revit.DB
     {
         internal DefinitionGroup owner;
         readonly List<Definition> items = new List<Definition>();
-        public Definition get_Item(string name) => items.FirstOrDefault(d => d.Name == name);
-        public Definition this[string name] => get_Item(name);
+        public Definition this[string name] => items.FirstOrDefault(d => d.Name == name);
         public Definition Create(ExternalDefinitionCreationOptions o) { var d = new ExternalDefinition { Name = o.Name, DataType = o.Type, GUID = o.GUID, Visible = o.Visible, Description = o.Description, OwnerGroup = owner }; items.Add(d); return d; }
         public int Size => items.Count;
         public IEnumerator<Definition> GetEnumerator() => items.GetEnumerator();
@@ -131,8 +149,7 @@ namespace Autodesk.Revit.DB
     public class DefinitionGroups : IEnumerable<DefinitionGroup>
     {
         readonly List<DefinitionGroup> items = new List<DefinitionGroup>();
-        public DefinitionGroup get_Item(string name) => items.FirstOrDefault(g => g.Name == name);
-        public DefinitionGroup this[string name] => get_Item(name);
+        public DefinitionGroup this[string name] => items.FirstOrDefault(g => g.Name == name);
         public DefinitionGroup Create(string name) { var g = new DefinitionGroup(name); items.Add(g); return g; }
         public IEnumerator<DefinitionGroup> GetEnumerator() => items.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();

@@ -36,8 +36,8 @@ namespace Autodesk.Revit.DB
             {
                 case "title": doc.Title = a.Keys.First(); return;
                 case "readonly": doc.IsReadOnly = true; return;
-                case "select": foreach (var id in a.Keys.First().Split(',')) ((List<ElementId>)Selected(doc)).Add(new ElementId(long.Parse(id))); return;
-                case "pick": foreach (var id in a.Keys.First().Split(',')) UI.Selection.Selection.Picks.Enqueue(long.Parse(id)); return;
+                case "select": foreach (var n in a.Keys.First().Split(',')) ((List<ElementId>)Selected(doc)).Add(new ElementId(long.Parse(n))); return;
+                case "pick": foreach (var n in a.Keys.First().Split(',')) UI.Selection.Selection.Picks.Enqueue(long.Parse(n)); return;
                 case "answer": foreach (var r in a.Keys.First().Split(',')) UI.TaskDialog.Answers.Enqueue((UI.TaskDialogResult)Enum.Parse(typeof(UI.TaskDialogResult), r)); return;
             }
             Element e = Create(doc, kind, a);

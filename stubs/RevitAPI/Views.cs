@@ -43,6 +43,7 @@ namespace Autodesk.Revit.DB
         public void SetFilterOverrides(ElementId id, OverrideGraphicSettings o) { }
         public void SetElementOverrides(ElementId id, OverrideGraphicSettings o) { }
         public bool IsSectionBoxActive => false;
+        public DisplayStyle DisplayStyle { get; set; } = DisplayStyle.Shading;
         public virtual ElementId Duplicate(ViewDuplicateOption option)
         {
             Document.CheckModifiable();
@@ -59,6 +60,7 @@ namespace Autodesk.Revit.DB
     {
         public View3D(Document d) : base(d) { ViewType = ViewType.ThreeD; }
         public bool IsPerspective => false;
+        public bool IsLocked { get; set; }
         public static View3D CreateIsometric(Document doc, ElementId typeId) { doc.CheckModifiable(); var v = new View3D(doc) { Name = "{3D}" }; doc.Add(v); return v; }
     }
     public class ViewFamilyType : ElementType { public ViewFamilyType(Document d) : base(d) { } public ViewFamily ViewFamily { get; set; } }
@@ -122,12 +124,20 @@ namespace Autodesk.Revit.DB
     {
         public ScheduleHeightsOnSheet(double title, double body) { TitleHeight = title; BodyHeight = body; }
         public double TitleHeight { get; } public double BodyHeight { get; }
+        public double ColumnHeaderHeight => 0.02;
         public double GetTitleHeight() => TitleHeight;
         public double GetColumnHeaderHeight() => 0.02;
-        public double GetBodyRowHeights() => BodyHeight;
+        public IList<double> GetBodyRowHeights() => new List<double> { BodyHeight };
     }
 
-    public class ViewSchedule : View
+    public class TableView : View
+    {
+        public TableView(Document d) : base(d) { }
+        internal virtual TableData Table => null;
+        public string GetCellText(SectionType s, int row, int col) => Table.GetSectionData(s).GetCellText(row, col);
+    }
+
+    public class ViewSchedule : TableView
     {
         public ViewSchedule(Document d) : base(d) { ViewType = ViewType.Schedule; Definition = new ScheduleDefinition(this); }
         public ScheduleDefinition Definition { get; }
@@ -153,6 +163,7 @@ namespace Autodesk.Revit.DB
         }
         internal readonly TableData table = new TableData();
         public TableData GetTableData() { table.Fill(this); return table; }
+        internal override TableData Table => GetTableData();
         public IList<ElementId> GetScheduleInstances(int segment) => Document.Elements.OfType<ScheduleSheetInstance>().Where(s => s.ScheduleId == Id).Select(s => s.Id).ToList();
         public ScheduleHeightsOnSheet GetScheduleHeightsOnSheet() => new ScheduleHeightsOnSheet(0.02, 0.02 * GetTableData().GetSectionData(SectionType.Body).NumberOfRows);
 
@@ -344,9 +355,17 @@ namespace Autodesk.Revit.DB
         public TableSectionData GetSectionData(SectionType t) => sections[t];
         public TableSectionData GetSectionData(int i) => sections[(SectionType)i];
         public int NumberOfSections => sections.Count;
+        /// <summary>The schedule's total width on sheets; setting it scales the columns to fit.</summary>
+        public double Width
+        {
+            get => sections[SectionType.Body].Columns.Sum();
+            set { var body = sections[SectionType.Body]; var w = Width; if (w > 0) for (int i = 0; i < body.Columns.Count; i++) body.Columns[i] *= value / w; foreach (var f in owner?.Definition.fields.Where(f => !f.IsHidden) ?? Enumerable.Empty<ScheduleField>()) f.SheetColumnWidth *= w > 0 ? value / w : 1; owner?.Document.Changed("set width of " + owner.Name + " to " + value.ToString("0.###", System.Globalization.CultureInfo.InvariantCulture)); }
+        }
+        internal ViewSchedule owner;
         internal void CopyFrom(TableData o) { foreach (var k in o.sections.Keys) sections[k].CopyFrom(o.sections[k]); }
         internal void Fill(ViewSchedule vs)
         {
+            owner = vs;
             var def = vs.Definition;
             var header = sections[SectionType.Header];
             if (header.cells.Count == 0) header.SetCellText(0, 0, vs.Name);

@@ -16,7 +16,7 @@ using Document = Autodesk.Revit.DB.Document;
 
 namespace XLoader.Areas
 {
-    public partial class AreaCalculationUI : Form
+    public partial class AreaCalculationUI : System.Windows.Forms.Form
     {
         private Document Doc { get; set; }
         private AreaStorageEx Settings { get; set; }

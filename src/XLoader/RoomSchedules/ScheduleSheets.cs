@@ -144,7 +144,7 @@ namespace XLoader.RoomSchedules
                         var definition = parameterElement.GetDefinition() as InternalDefinition;
                         if (definition.GetDataType() == SpecTypeId.String.Text)
                         {
-                            Binding binding = null;
+                            ElementBinding binding = null;
                             try
                             {
                                 binding = Doc.ParameterBindings[definition] as ElementBinding;

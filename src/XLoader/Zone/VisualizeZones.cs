@@ -9,7 +9,7 @@ using Autodesk.Revit.DB.Architecture;
 using Autodesk.Revit.DB.Mechanical;
 using Autodesk.Revit.DB.Structure;
 using Autodesk.Revit.UI;
-using XLoader.ZoneApp;
+using ZoneApp;
 
 namespace XLoader.Zone
 {
