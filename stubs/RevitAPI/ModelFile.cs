@@ -23,6 +23,8 @@ namespace Autodesk.Revit.DB
                 var kind = line.Split(' ')[0];
                 var a = Regex.Matches(line.Substring(kind.Length), "([\\w.:]+)(?:=(\"[^\"]*\"|\\S+))?").Cast<Match>()
                     .ToDictionary(m => m.Groups[1].Value, m => m.Groups[2].Success ? m.Groups[2].Value.Trim('"') : "");
+                if (kind == "title" || kind == "select" || kind == "pick" || kind == "answer")
+                    a = new Dictionary<string, string> { [line.Substring(kind.Length).Trim()] = "" };
                 Read(doc, kind, a);
             }
             doc.changes.Clear();

@@ -1,0 +1,35 @@
+using System.Linq;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.UI;
+using NUnit.Framework;
+using static Tests.Runner;
+
+namespace Tests
+{
+    [TestFixture]
+    public class JobTests
+    {
+        [Test]
+        public void RibbonStartBuildsPanelOrHostReportsFailure()
+        {
+            string output = Start(out _, out _, Example("provisions.txt"));
+            // Under Mono the WPF icon code in OnStartup cannot load, and the host reports it.
+            bool panel = output.Contains("panel \"Telsatra Labs\"") && output.Contains("-> XLoader.CmdConvertProvisionToOpening");
+            bool reported = output.Contains("External application XLoader.App failed to start") && output.Contains("PresentationCore");
+            Assert.IsTrue(panel || reported, output);
+        }
+
+        [Test]
+        public void ConvertProvisionCutsOneOpeningPerProvisionOverAFloor()
+        {
+            string output = Start(out var doc, out var result, Example("provisions.txt"), "CmdConvertProvisionToOpening");
+            Assert.AreEqual(Result.Succeeded, result);
+            var created = doc.Elements.OfType<Opening>().Where(o => o.Id.Value != 201).ToList();
+            Assert.AreEqual(2, created.Count, output);
+            Assert.IsTrue(created.All(o => o.HostId.Value == 10));
+            Assert.That(output, Does.Contain("2 opening(s) created"));
+            Assert.That(output, Does.Contain("[103] No valid host object"));
+            Assert.That(output, Does.Contain("[104] Opening already created."));
+        }
+    }
+}
