@@ -31,5 +31,18 @@ namespace Tests
             Assert.That(output, Does.Contain("[103] No valid host object"));
             Assert.That(output, Does.Contain("[104] Opening already created."));
         }
+    
+        [Test]
+        public void AreaCalculationWritesZoneSumsAndKeepsSettings()
+        {
+            string output = Start(out var doc, out var result, Example("areas.txt"), "CmdAreaCalculation", "--ui", "click:btRun");
+            Assert.AreEqual(Result.Succeeded, result, output);
+            Assert.That(output, Does.Contain("Processed 4 Rooms and 2 Areas"));
+            var areaA = doc.GetElement(new ElementId(11L));
+            Assert.AreEqual(120, areaA.LookupParameter("BRA-b").AsDouble(), 1e-9);
+            Assert.AreEqual(80, areaA.LookupParameter("BRA-e").AsDouble(), 1e-9);
+            Assert.AreEqual(720, doc.ProjectInformation.LookupParameter("BRA-s").AsDouble(), 1e-9);
+            Assert.AreEqual(30, XLoader.Areas.AreaStorageEx.GetSettings(doc).ViewScheduleId);
+        }
     }
 }

@@ -133,7 +133,7 @@ namespace Host
             if (!form.IsDisposed && form.Visible)
             {
                 Print(form);
-                form.Close();
+                form.BeginInvoke(new Action(form.Close));
             }
         }
 

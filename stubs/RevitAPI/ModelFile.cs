@@ -79,7 +79,7 @@ namespace Autodesk.Revit.DB
                     SpatialElement s = kind == "Room" ? new Room(doc) { Category = Category.GetCategory(doc, BuiltInCategory.OST_Rooms) } : (SpatialElement)new Area(doc) { Category = Category.GetCategory(doc, BuiltInCategory.OST_Areas) };
                     s.Height = Num("height", 10);
                     s.Number = Get("number", "");
-                    if (Get("boundary") is string b) { var p = Points(b); s.Boundary.Add(CurveLoop.Create(p.Select((x, i) => (Curve)Line.CreateBound(x, p[(i + 1) % p.Count])).ToList())); }
+                    if (Get("boundary") is string b) { var p = Points(b); s.Boundary.Add(CurveLoop.Create(p.Select((x, i) => (Curve)Line.CreateBound(x, p[(i + 1) % p.Count])).ToList())); s.Location = new LocationPoint { Point = new XYZ(p.Average(x => x.X), p.Average(x => x.Y), 0) }; }
                     return s;
                 case "ViewPlan": return new ViewPlan(doc) { ViewType = (ViewType)Enum.Parse(typeof(ViewType), Get("viewtype", "FloorPlan")) };
                 case "View3D": return new View3D(doc);
@@ -113,6 +113,10 @@ namespace Autodesk.Revit.DB
                 case "TextNoteType": return new TextNoteType(doc);
                 case "ProjectInfo": return new ProjectInfo(doc) { Category = Category.GetCategory(doc, BuiltInCategory.OST_ProjectInformation) };
                 case "Element": return new Element(doc);
+                case "SharedParameter":
+                    var sp = new SharedParameterElement(doc) { GuidValue = Guid.Parse(Get("guid")), Definition = new InternalDefinition { Name = Get("name"), DataType = Spec(StorageType.String) } };
+                    sp.Definition.Id = sp.Id;
+                    return sp;
                 default: throw new InvalidDataException("Unknown element kind in model file: " + kind);
             }
         }

@@ -9,22 +9,23 @@ namespace XLabUtil
     /// <summary>
     /// The storage calls of the settings classes, handed on to StorageUtil. The data name each call
     /// carries names the stored setting for the caller; StorageUtil keeps every value in its one
-    /// data field of the schema.
+    /// data field of the schema. Reads only look the storage up, so they need no open transaction;
+    /// the writes create it, in the caller's open transaction.
     /// </summary>
     public static class XStorageUtil
     {
         public static bool WriteStringFieldToStorage(string schemaName, string schemaGuid, string dataName, object data, Document doc)
-            => StorageUtil.WriteStringFieldToStorage(schemaName, schemaGuid, data, doc);
+            => StorageUtil.WriteStringFieldToElement(schemaName, schemaGuid, data, StorageUtil.GetOrCreateStringFieldStorage(schemaName, schemaGuid, data.GetType(), doc));
 
         public static T ReadDataFromStringFieldStorage_<T>(string schemaName, string schemaGuid, string dataName, Document doc, bool readOnly)
-            => StorageUtil.ReadDataFromStringFieldStorage_<T>(schemaName, schemaGuid, doc, readOnly);
+            => StorageUtil.ReadDataFromStringFieldStorage_<T>(schemaName, schemaGuid, doc, true);
 
         public static bool WriteMapFieldToStorage(string schemaName, string schemaGuid, string dataName, string key, object data, Document doc)
             => StorageUtil.WriteMapFieldToStorage(schemaName, schemaGuid, key, data, doc);
 
         public static T ReadDataFromDataMapFieldStorage_<T>(string schemaName, string schemaGuid, string dataName, string key, Document doc, bool readOnly)
         {
-            var storage = readOnly ? StorageUtil.GetDataStorage(schemaGuid, doc) : StorageUtil.GetOrCreateDataMapFieldStorage(schemaName, schemaGuid, key, typeof(T), doc);
+            var storage = StorageUtil.GetDataStorage(schemaGuid, doc);
             return storage == null ? default(T) : StorageUtil.ReadDataMapFieldFromElement<T>(schemaGuid, key, storage);
         }
 
