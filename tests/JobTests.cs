@@ -44,5 +44,20 @@ namespace Tests
             Assert.AreEqual(720, doc.ProjectInformation.LookupParameter("BRA-s").AsDouble(), 1e-9);
             Assert.AreEqual(30, XLoader.Areas.AreaStorageEx.GetSettings(doc).ViewScheduleId);
         }
+    
+        [Test]
+        public void IsolateZonesHidesOtherZonesAndNeedsZoneName()
+        {
+            string output = Start(out var doc, out var result, Example("areas.txt"), "CmdHideOtherAreasAndRooms");
+            Assert.AreEqual(Result.Succeeded, result, output);
+            Assert.That(output, Does.Contain("3 elements hidden"));
+            var plan = (View)doc.GetElement(new ElementId(2L));
+            Assert.IsTrue(new[] { 12L, 23L, 24L }.All(id => doc.GetElement(new ElementId(id)).IsHidden(plan)));
+            Assert.IsFalse(doc.GetElement(new ElementId(21L)).IsHidden(plan));
+
+            output = Start(out _, out result, Example("rooms-without-zonename.txt"), "CmdHideOtherAreasAndRooms");
+            Assert.AreEqual(Result.Failed, result);
+            Assert.That(output, Does.Contain("Parameter ZoneName does not exist on Rooms"));
+        }
     }
 }

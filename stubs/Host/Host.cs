@@ -123,6 +123,9 @@ namespace Host
             if (form == null) return;
             seen.Add(form);
             Console.WriteLine("[Dialog] " + form.GetType().Name + " \"" + form.Text + "\"");
+            // The message box of WinForms under Mono keeps its text in a private field.
+            if (form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance) is FieldInfo text)
+                Console.WriteLine("  | " + text.GetValue(form));
             string script = scripts.Count > 0 ? scripts.Dequeue() : "";
             foreach (var action in script.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries).Select(a => a.Trim()))
             {
