@@ -31,7 +31,7 @@ namespace Tests
             Assert.That(output, Does.Contain("[103] No valid host object"));
             Assert.That(output, Does.Contain("[104] Opening already created."));
         }
-    
+
         [Test]
         public void AreaCalculationWritesZoneSumsAndKeepsSettings()
         {
@@ -44,7 +44,7 @@ namespace Tests
             Assert.AreEqual(720, doc.ProjectInformation.LookupParameter("BRA-s").AsDouble(), 1e-9);
             Assert.AreEqual(30, XLoader.Areas.AreaStorageEx.GetSettings(doc).ViewScheduleId);
         }
-    
+
         [Test]
         public void IsolateZonesHidesOtherZonesAndNeedsZoneName()
         {

@@ -113,10 +113,7 @@ namespace Autodesk.Revit.DB
                 case "TextNoteType": return new TextNoteType(doc);
                 case "ProjectInfo": return new ProjectInfo(doc) { Category = Category.GetCategory(doc, BuiltInCategory.OST_ProjectInformation) };
                 case "Element": return new Element(doc);
-                case "SharedParameter":
-                    var sp = new SharedParameterElement(doc) { GuidValue = Guid.Parse(Get("guid")), Definition = new InternalDefinition { Name = Get("name"), DataType = Spec(StorageType.String) } };
-                    sp.Definition.Id = sp.Id;
-                    return sp;
+                case "SharedParameter": return NewSharedParameter(doc, Get("name"), Guid.Parse(Get("guid")), StorageType.String);
                 default: throw new InvalidDataException("Unknown element kind in model file: " + kind);
             }
         }
@@ -130,11 +127,17 @@ namespace Autodesk.Revit.DB
             var pe = doc.Elements.OfType<ParameterElement>().FirstOrDefault(p => p.Name == name);
             if (pe == null)
             {
-                pe = new SharedParameterElement(doc) { Name = name, GuidValue = Guid.NewGuid(), Definition = new InternalDefinition { Name = name, DataType = Spec(type) } };
-                pe.Definition.Id = pe.Id;
+                pe = NewSharedParameter(doc, name, Guid.NewGuid(), type);
                 doc.Add(pe);
             }
             return pe.Definition;
+        }
+
+        static SharedParameterElement NewSharedParameter(Document doc, string name, Guid guid, StorageType type)
+        {
+            var pe = new SharedParameterElement(doc) { Name = name, GuidValue = guid, Definition = new InternalDefinition { Name = name, DataType = Spec(type) } };
+            pe.Definition.Id = pe.Id;
+            return pe;
         }
 
         static ForgeTypeId Spec(StorageType t) => t == StorageType.Double ? SpecTypeId.Length : t == StorageType.Integer ? SpecTypeId.Int : SpecTypeId.String.Text;
