@@ -59,5 +59,30 @@ namespace Tests
             Assert.AreEqual(Result.Failed, result);
             Assert.That(output, Does.Contain("Parameter ZoneName does not exist on Rooms"));
         }
+
+        [Test]
+        public void ZonesWriteZoneValuesIntoElementsInsideAndResetTheRest()
+        {
+            string output = Start(out var doc, out var result, Example("zones.txt"), "CmdZoneUI",
+                "--ui", "cbZones=Zone rooms;cbElements=Furniture;cbSource=ZoneName;cbTarget=Zone;click:btRun");
+            Assert.AreEqual(Result.Succeeded, result, output);
+            string Zone(long id) => doc.GetElement(new ElementId(id)).LookupParameter("Zone").AsString();
+            Assert.AreEqual("A", Zone(21), output);
+            Assert.AreEqual("B", Zone(22));
+            Assert.That(Zone(23), Is.Null.Or.Empty);
+            Assert.That(output, Does.Contain("2 element(s) in the element filter was updated"));
+        }
+
+        [Test]
+        public void VisualizeZonesCreatesOneShapePerZoneAndDeletesThem()
+        {
+            string output = Start(out var doc, out _, Example("zones.txt"), "CmdZoneVisualizeUI", "--ui", "cbZones=Zone rooms;click:btCreate");
+            var shapes = doc.Elements.OfType<DirectShape>().ToList();
+            Assert.AreEqual(2, shapes.Count, output);
+            Assert.AreEqual(20, shapes[0].get_BoundingBox(null).Max.X - shapes[0].get_BoundingBox(null).Min.X, 0.01);
+
+            output = Start(out doc, out _, Example("zones.txt"), "CmdZoneVisualizeUI", "--ui", "cbZones=Zone rooms;click:btCreate;click:btDelete");
+            Assert.IsEmpty(doc.Elements.OfType<DirectShape>(), output);
+        }
     }
 }

@@ -127,6 +127,13 @@ namespace Host
             if (form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance) is FieldInfo text)
                 Console.WriteLine("  | " + text.GetValue(form));
             string script = scripts.Count > 0 ? scripts.Dequeue() : "";
+            // The actions run from the dialog's own message loop, so a dialog that a click opens is
+            // found by the next tick.
+            form.BeginInvoke(new Action(() => Script(form, script)));
+        }
+
+        static void Script(System.Windows.Forms.Form form, string script)
+        {
             foreach (var action in script.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries).Select(a => a.Trim()))
             {
                 if (form.IsDisposed || !form.Visible) break;

@@ -52,7 +52,8 @@ namespace Autodesk.Revit.DB
         public void SetLineWeight(int weight, GraphicsStyleType t) { }
         public void SetLinePatternId(ElementId id, GraphicsStyleType t) { }
         public int? GetLineWeight(GraphicsStyleType t) => 1;
-        public GraphicsStyle GetGraphicsStyle(GraphicsStyleType t) => null;
+        readonly Dictionary<GraphicsStyleType, GraphicsStyle> styles = new Dictionary<GraphicsStyleType, GraphicsStyle>();
+        public GraphicsStyle GetGraphicsStyle(GraphicsStyleType t) => styles.TryGetValue(t, out var g) ? g : styles[t] = new GraphicsStyle(null) { Name = Name, GraphicsStyleCategory = this, GraphicsStyleType = t };
         public static Category GetCategory(Document doc, BuiltInCategory bic) => GetCategory(doc, new ElementId(bic));
         public static Category GetCategory(Document doc, ElementId id)
         {

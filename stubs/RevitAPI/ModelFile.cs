@@ -113,6 +113,12 @@ namespace Autodesk.Revit.DB
                 case "TextNoteType": return new TextNoteType(doc);
                 case "ProjectInfo": return new ProjectInfo(doc) { Category = Category.GetCategory(doc, BuiltInCategory.OST_ProjectInformation) };
                 case "Element": return new Element(doc);
+                case "ParameterFilterElement":
+                    var pf = new ParameterFilterElement(doc);
+                    pf.SetCategories(Get("categories").Split(',').Select(c => Category.GetCategory(doc, (BuiltInCategory)Enum.Parse(typeof(BuiltInCategory), "OST_" + c)).Id).ToList());
+                    pf.SetElementFilter(new LogicalAndFilter(Get("filter", "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(f => f.Split(':'))
+                        .Select(kv => (ElementFilter)new ElementParameterFilter(ParameterFilterRuleFactory.CreateEqualsRule(ParameterId(doc, kv[0]), kv[1]))).ToList()));
+                    return pf;
                 case "SharedParameter": return NewSharedParameter(doc, Get("name"), Guid.Parse(Get("guid")), StorageType.String);
                 default: throw new InvalidDataException("Unknown element kind in model file: " + kind);
             }
