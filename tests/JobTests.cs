@@ -84,5 +84,18 @@ namespace Tests
             output = Start(out doc, out _, Example("zones.txt"), "CmdZoneVisualizeUI", "--ui", "cbZones=Zone rooms;click:btCreate;click:btDelete");
             Assert.IsEmpty(doc.Elements.OfType<DirectShape>(), output);
         }
+
+        [Test]
+        public void ExportSchedulesSavesSettingsThenStopsAtWpfUnderMono()
+        {
+            string output = Start(out var doc, out _, Example("schedules.txt"), "CmdExportSchedules",
+                "--ui", "dgvSchedules[0,0]=true;tbFolder=/tmp/export;click:btExport");
+            var door = XLoader.LocalExportSettings.GetSettings(doc, new ElementId(32L));
+            Assert.IsTrue(door.Export, output);
+            Assert.AreEqual("/tmp/export/Door schedule.xlsx", door.ExistingPath);
+            Assert.IsFalse(XLoader.LocalExportSettings.GetSettings(doc, new ElementId(31L)).Export);
+            Assert.AreEqual("/tmp/export", XLoader.GlobalExportSettings.GetSettings(doc).FolderNewFiles);
+            Assert.That(output, Does.Contain("PresentationFramework"));
+        }
     }
 }

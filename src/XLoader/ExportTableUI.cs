@@ -95,6 +95,8 @@ namespace XLoader
             foreach (DataGridViewRow row in grid.Rows)
             {
                 var settings = new LocalExportSettings(row);
+                // A schedule exported to its own file gets a workbook named after it in the folder.
+                settings.ExistingPath = Path.Combine(tbFolder.Text, settings.ScheduleName + ".xlsx");
                 LocalExportSettings.SaveSettings(settings, doc, doc.GetElement(settings.UniqueId).Id);
             }
             GlobalExportSettings.SaveSettings(new GlobalExportSettings { FolderNewFiles = tbFolder.Text, CommonFilename = tbCommonFile.Text }, doc);
