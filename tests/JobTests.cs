@@ -97,5 +97,19 @@ namespace Tests
             Assert.AreEqual("/tmp/export", XLoader.GlobalExportSettings.GetSettings(doc).FolderNewFiles);
             Assert.That(output, Does.Contain("PresentationFramework"));
         }
+
+        [Test]
+        public void ScheduleSheetsMakeOneSheetAndFilteredSchedulePerTypeOrShowTheSetupSteps()
+        {
+            string output = Start(out var doc, out _, Example("schedules.txt"), "CmdCreateRoomSheets", "--ui", "cbParameter=All Model Type Mark;click:btCreate");
+            var sheet = doc.Elements.OfType<ViewSheet>().Single(s => s.Name == "D-900");
+            var instance = doc.Elements.OfType<ScheduleSheetInstance>().Single(i => i.OwnerViewId == sheet.Id);
+            var body = ((ViewSchedule)doc.GetElement(instance.ScheduleId)).GetTableData().GetSectionData(SectionType.Body);
+            Assert.AreEqual("D1", body.GetCellText(body.NumberOfRows - 1, 0), output);
+            Assert.AreEqual(1, doc.Elements.OfType<ViewSheet>().Count(s => s.Name == "D-1000"));
+
+            output = Start(out _, out _, Example("zones.txt"), "CmdCreateRoomSheets");
+            Assert.That(output, Does.Contain("1. Active view needs to be a Sheet."));
+        }
     }
 }

@@ -88,7 +88,6 @@ namespace Autodesk.Revit.DB
                     var vs = new ViewSchedule(doc) { IsTemplate = a.ContainsKey("template") };
                     vs.Definition.CategoryId = Category.GetCategory(doc, (BuiltInCategory)Enum.Parse(typeof(BuiltInCategory), "OST_" + Get("of"))).Id;
                     vs.Definition.IsItemized = Get("itemized", "true") == "true";
-                    if (Get("viewtemplate") is string vt) vs.ViewTemplateId = new ElementId(long.Parse(vt));
                     foreach (var f in Get("fields", "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
                         vs.Definition.AddField(ScheduleFieldType.Instance, ParameterId(doc, f));
                     foreach (var g in Get("group", "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
@@ -98,6 +97,7 @@ namespace Autodesk.Revit.DB
                         var kv = f.Split(':');
                         vs.Definition.filters.Add(new ScheduleFilter(vs.Definition.fields.First(x => x.ParameterId == ParameterId(doc, kv[0])).FieldId, ScheduleFilterType.Equal, kv[1]));
                     }
+                    if (Get("viewtemplate") is string vt) vs.ViewTemplateId = new ElementId(long.Parse(vt));
                     if (a.ContainsKey("uncontrolled")) vs.NonControlled.Add(new ElementId(BuiltInParameter.SCHEDULE_FILTER_PARAM));
                     if (Get("widths") is string w) { var ws = w.Split(','); for (int i = 0; i < ws.Length; i++) vs.Definition.fields[i].SheetColumnWidth = double.Parse(ws[i], Inv); }
                     return vs;

@@ -11,7 +11,10 @@ namespace Autodesk.Revit.DB
         public View(Document d) : base(d) { }
         public ViewType ViewType { get; set; } = ViewType.FloorPlan;
         public bool IsTemplate { get; set; }
-        public ElementId ViewTemplateId { get; set; } = ElementId.InvalidElementId;
+        ElementId viewTemplateId = ElementId.InvalidElementId;
+        /// <summary>Setting a template applies the settings it controls, as the host does.</summary>
+        public ElementId ViewTemplateId { get => viewTemplateId; set { viewTemplateId = value; ApplyTemplate(); } }
+        internal virtual void ApplyTemplate() { }
         public Level GenLevel => Document.GetElement(LevelId) as Level;
         public int Scale { get; set; } = 100;
         public SketchPlane SketchPlane { get; set; }
@@ -162,6 +165,15 @@ namespace Autodesk.Revit.DB
             return v.Id;
         }
         internal readonly TableData table = new TableData();
+        /// <summary>The template's fields and grouping replace the schedule's; its filters stay when the template leaves them uncontrolled.</summary>
+        internal override void ApplyTemplate()
+        {
+            if (!(Document.GetElement(ViewTemplateId) is ViewSchedule t)) return;
+            var own = Definition.filters;
+            Definition.fields.Clear(); Definition.sortGroups.Clear();
+            Definition.CopyFrom(t.Definition);
+            if (t.NonControlled.Contains(new ElementId(BuiltInParameter.SCHEDULE_FILTER_PARAM))) Definition.filters = own;
+        }
         public TableData GetTableData() { table.Fill(this); return table; }
         internal override TableData Table => GetTableData();
         public IList<ElementId> GetScheduleInstances(int segment) => Document.Elements.OfType<ScheduleSheetInstance>().Where(s => s.ScheduleId == Id).Select(s => s.Id).ToList();
@@ -269,8 +281,9 @@ namespace Autodesk.Revit.DB
         }
         public IList<SchedulableField> GetSchedulableFields() =>
             view.Document.Elements.Where(e => e.Category != null && e.Category.Id == CategoryId)
-                .SelectMany(e => e.Parameters).Select(p => p.Definition as InternalDefinition)
-                .Select(d => new SchedulableField(ScheduleFieldType.Instance, d.BuiltInParameter != BuiltInParameter.INVALID ? new ElementId(d.BuiltInParameter) : d.Id))
+                .SelectMany(e => e.Parameters.Select(p => (ScheduleFieldType.Instance, p)).Concat(((IEnumerable<Parameter>)view.Document.GetElement(e.GetTypeId())?.Parameters ?? Enumerable.Empty<Parameter>()).Select(p => (ScheduleFieldType.ElementType, p))))
+                .Select(t => (t.Item1, d: t.p.Definition as InternalDefinition))
+                .Select(t => new SchedulableField(t.Item1, t.d.BuiltInParameter != BuiltInParameter.INVALID ? new ElementId(t.d.BuiltInParameter) : t.d.Id))
                 .Distinct().ToList();
         public IList<ScheduleFilter> GetFilters() => filters.ToList();
         public ScheduleFilter GetFilter(int i) => filters[i];
