@@ -111,5 +111,40 @@ namespace Tests
             output = Start(out _, out _, Example("zones.txt"), "CmdCreateRoomSheets");
             Assert.That(output, Does.Contain("1. Active view needs to be a Sheet."));
         }
+
+        [Test]
+        public void ItemizeVariesWritesEachGroupsValuesOrRefusesAnItemizedSchedule()
+        {
+            string output = Start(out var doc, out _, Example("sheet.txt"), "CmdItemizeVaries", "--pick", "41",
+                "--ui", "boxSource=Room Number;boxWrite=Numbers;click:btUpdate", "--ui", "click:Yes");
+            string Numbers(long id) => doc.GetElement(new ElementId(id)).LookupParameter("Numbers").AsString();
+            string nl = System.Environment.NewLine;
+            Assert.AreEqual("101" + nl + "102" + nl, Numbers(11), output);
+            Assert.AreEqual(Numbers(11), Numbers(12));
+            Assert.AreEqual("201" + nl, Numbers(13));
+
+            output = Start(out _, out _, Example("sheet.txt"), "CmdItemizeVaries", "--pick", "42");
+            Assert.That(output, Does.Contain("Schedule is itemized or does not contain any grouping"));
+        }
+
+        [Test]
+        public void ScheduleWidthTakesTheDetailLinesLengthAndRefusesShortLines()
+        {
+            string output = Start(out var doc, out _, Example("sheet.txt"), "CmdScheduleWidth", "--pick", "43,41,42");
+            foreach (long id in new[] { 31L, 32L })
+                Assert.AreEqual(1.5, ((ViewSchedule)doc.GetElement(new ElementId(id))).GetTableData().Width, 1e-9, output);
+
+            output = Start(out doc, out _, Example("sheet.txt"), "CmdScheduleWidth", "--pick", "44,41");
+            Assert.That(output, Does.Contain("Curve too short"));
+            Assert.AreEqual(0.6, ((ViewSchedule)doc.GetElement(new ElementId(31L))).GetTableData().Width, 1e-9);
+        }
+
+        [Test]
+        public void ScheduleFieldWidthCopiesThePickedSchedulesColumnWidths()
+        {
+            string output = Start(out var doc, out _, Example("sheet.txt"), "CmdScheduleFieldWidth", "--pick", "41");
+            var list = ((ViewSchedule)doc.GetElement(new ElementId(32L))).Definition;
+            Assert.AreEqual(new[] { 0.1, 0.25, 0.2 }, list.GetFieldOrder().Select(f => list.GetField(f).SheetColumnWidth).ToArray(), output);
+        }
     }
 }

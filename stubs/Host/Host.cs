@@ -1,5 +1,5 @@
 // Stand-in for the host program's start: what the host does with the add-in, on a model file.
-// Usage: Host <model file> [command class] [--ui "form actions"]...
+// Usage: Host <model file> [command class] [--pick id,id] [--ui "form actions"]...
 //   Loads the model into the stand-in document, creates XLoader.App and calls OnStartup, prints the
 //   ribbon (or OnStartup's failure, as the host reports it), runs the command through
 //   IExternalCommand.Execute and prints its Result, message and what it changed in the model.
@@ -24,7 +24,7 @@ namespace Host
         {
             if (args.Length == 0)
             {
-                Console.WriteLine("Usage: Host <model file> [command class] [--ui \"form actions\"]...");
+                Console.WriteLine("Usage: Host <model file> [command class] [--pick id,id] [--ui \"form actions\"]...");
                 return 2;
             }
             var result = Run(args, out _);
@@ -39,10 +39,15 @@ namespace Host
             for (int i = 0; i < args.Length; i++)
             {
                 if (args[i] == "--ui") ui.Enqueue(args[++i]);
+                else if (args[i] == "--pick") i++;
                 else positional.Add(args[i]);
             }
             var app = new Autodesk.Revit.ApplicationServices.Application();
+            Autodesk.Revit.UI.Selection.Selection.Picks.Clear();
             doc = app.OpenDocumentFile(positional[0]);
+            // The user's picks in this run, after any the model file lists.
+            for (int i = 0; i < args.Length - 1; i++)
+                if (args[i] == "--pick") foreach (var id in args[++i].Split(',')) Autodesk.Revit.UI.Selection.Selection.Picks.Enqueue(long.Parse(id));
             Console.WriteLine("Opened " + doc.Title + ": " + doc.Elements.Count() + " elements");
 
             var addin = typeof(XLoader.CmdZoneUI).Assembly;
@@ -148,7 +153,8 @@ namespace Host
         }
 
         static Control Find(System.Windows.Forms.Form form, string name) =>
-            form.Controls.Find(name, true).FirstOrDefault() ?? throw new ArgumentException("no control " + name);
+            form.Controls.Find(name, true).FirstOrDefault() ?? form.Controls.OfType<Button>().FirstOrDefault(b => b.Text.Replace("&", "") == name)
+            ?? throw new ArgumentException("no control " + name);
 
         static void Apply(System.Windows.Forms.Form form, string action)
         {

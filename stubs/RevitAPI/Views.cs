@@ -221,7 +221,8 @@ namespace Autodesk.Revit.DB
         public string ColumnHeading { get; set; }
         public string GetName() => ColumnHeading;
         public bool IsHidden { get; set; }
-        public double SheetColumnWidth { get; set; } = 0.1;
+        double width = 0.1;
+        public double SheetColumnWidth { get => width; set { if (width != value) owner?.view.Document.Changed("set width of " + ColumnHeading + " in " + owner.view.Name + " to " + value.ToString("0.###", System.Globalization.CultureInfo.InvariantCulture)); width = value; } }
         public double GridColumnWidth { get => SheetColumnWidth; set => SheetColumnWidth = value; }
         public bool IsCalculatedField => false;
         public ScheduleHorizontalAlignment HorizontalAlignment { get; set; }
@@ -257,7 +258,7 @@ namespace Autodesk.Revit.DB
 
     public class ScheduleDefinition
     {
-        readonly ViewSchedule view;
+        internal readonly ViewSchedule view;
         internal readonly List<ScheduleField> fields = new List<ScheduleField>();
         internal List<ScheduleFilter> filters = new List<ScheduleFilter>();
         internal readonly List<ScheduleSortGroupField> sortGroups = new List<ScheduleSortGroupField>();
