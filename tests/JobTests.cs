@@ -146,5 +146,17 @@ namespace Tests
             var list = ((ViewSchedule)doc.GetElement(new ElementId(32L))).Definition;
             Assert.AreEqual(new[] { 0.1, 0.25, 0.2 }, list.GetFieldOrder().Select(f => list.GetField(f).SheetColumnWidth).ToArray(), output);
         }
+
+        [Test]
+        public void RevisionsListEachRevisionWithItsSheetAndCloudsUnlessReadOnly()
+        {
+            string output = Start(out _, out _, Example("sheet.txt"), "CmdRevisionsUI");
+            Assert.That(output, Does.Contain("| Rooms renumbered | A200 Rooms | Rooms | 1 | 1 | C1 | Numbers changed"));
+            Assert.That(output, Does.Contain("| Kitchen added |  |  | 2 |"));
+
+            output = Start(out _, out var result, Example("readonly.txt"), "CmdRevisionsUI");
+            Assert.AreEqual(Result.Succeeded, result);
+            Assert.That(output, Does.Not.Contain("[Dialog]"));
+        }
     }
 }
