@@ -170,7 +170,6 @@ namespace Autodesk.Revit.DB
         {
             if (!(Document.GetElement(ViewTemplateId) is ViewSchedule t)) return;
             var own = Definition.filters;
-            Definition.fields.Clear(); Definition.sortGroups.Clear();
             Definition.CopyFrom(t.Definition);
             if (t.NonControlled.Contains(new ElementId(BuiltInParameter.SCHEDULE_FILTER_PARAM))) Definition.filters = own;
         }
@@ -298,7 +297,8 @@ namespace Autodesk.Revit.DB
         internal void CopyFrom(ScheduleDefinition o)
         {
             CategoryId = o.CategoryId; IsItemized = o.IsItemized; ShowHeaders = o.ShowHeaders; ShowTitle = o.ShowTitle;
-            foreach (var f in o.fields) fields.Add(new ScheduleField { owner = this, FieldId = f.FieldId, FieldType = f.FieldType, ParameterId = f.ParameterId, ColumnHeading = f.ColumnHeading, IsHidden = f.IsHidden, SheetColumnWidth = f.SheetColumnWidth });
+            fields.Clear(); sortGroups.Clear();
+            foreach (var f in o.fields) fields.Add(new ScheduleField { SheetColumnWidth = f.SheetColumnWidth, owner = this, FieldId = f.FieldId, FieldType = f.FieldType, ParameterId = f.ParameterId, ColumnHeading = f.ColumnHeading, IsHidden = f.IsHidden });
             filters = o.filters.Select(f => new ScheduleFilter(f.FieldId, f.FilterType, f.StringValue)).ToList();
             sortGroups.AddRange(o.sortGroups);
         }
