@@ -36,18 +36,18 @@ namespace Host
         {
             var positional = new List<string>();
             var ui = new Queue<string>();
+            var picks = new List<long>();
             for (int i = 0; i < args.Length; i++)
             {
                 if (args[i] == "--ui") ui.Enqueue(args[++i]);
-                else if (args[i] == "--pick") i++;
+                else if (args[i] == "--pick") picks.AddRange(args[++i].Split(',').Select(long.Parse));
                 else positional.Add(args[i]);
             }
             var app = new Autodesk.Revit.ApplicationServices.Application();
             Autodesk.Revit.UI.Selection.Selection.Picks.Clear();
             doc = app.OpenDocumentFile(positional[0]);
             // The user's picks in this run, after any the model file lists.
-            for (int i = 0; i < args.Length - 1; i++)
-                if (args[i] == "--pick") foreach (var id in args[++i].Split(',')) Autodesk.Revit.UI.Selection.Selection.Picks.Enqueue(long.Parse(id));
+            foreach (var id in picks) Autodesk.Revit.UI.Selection.Selection.Picks.Enqueue(id);
             Console.WriteLine("Opened " + doc.Title + ": " + doc.Elements.Count() + " elements");
 
             var addin = typeof(XLoader.CmdZoneUI).Assembly;

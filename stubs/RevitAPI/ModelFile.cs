@@ -45,7 +45,7 @@ namespace Autodesk.Revit.DB
             Element e = Create(doc, kind, a);
             if (Get("id") is string id) e.Id = new ElementId(long.Parse(id));
             if (Get("name") is string name) e.Name = name;
-            if (Get("category") is string cat) e.Category = Category.GetCategory(doc, (BuiltInCategory)Enum.Parse(typeof(BuiltInCategory), "OST_" + cat));
+            if (Get("category") is string cat) e.Category = CategoryNamed(doc, cat);
             if (Get("type") is string type) e.TypeId = new ElementId(long.Parse(type));
             if (Get("level") is string level) e.LevelId = new ElementId(long.Parse(level));
             if (Get("host") is string host) e.HostId = new ElementId(long.Parse(host));
@@ -86,7 +86,7 @@ namespace Autodesk.Revit.DB
                 case "ViewSheet": return new ViewSheet(doc) { SheetNumber = Get("number", "") };
                 case "ViewSchedule":
                     var vs = new ViewSchedule(doc) { IsTemplate = a.ContainsKey("template") };
-                    vs.Definition.CategoryId = Category.GetCategory(doc, (BuiltInCategory)Enum.Parse(typeof(BuiltInCategory), "OST_" + Get("of"))).Id;
+                    vs.Definition.CategoryId = CategoryNamed(doc, Get("of")).Id;
                     vs.Definition.IsItemized = Get("itemized", "true") == "true";
                     foreach (var f in Get("fields", "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
                         vs.Definition.AddField(ScheduleFieldType.Instance, ParameterId(doc, f));
@@ -115,7 +115,7 @@ namespace Autodesk.Revit.DB
                 case "Element": return new Element(doc);
                 case "ParameterFilterElement":
                     var pf = new ParameterFilterElement(doc);
-                    pf.SetCategories(Get("categories").Split(',').Select(c => Category.GetCategory(doc, (BuiltInCategory)Enum.Parse(typeof(BuiltInCategory), "OST_" + c)).Id).ToList());
+                    pf.SetCategories(Get("categories").Split(',').Select(c => CategoryNamed(doc, c).Id).ToList());
                     pf.SetElementFilter(new LogicalAndFilter(Get("filter", "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(f => f.Split(':'))
                         .Select(kv => (ElementFilter)new ElementParameterFilter(ParameterFilterRuleFactory.CreateEqualsRule(ParameterId(doc, kv[0]), kv[1]))).ToList()));
                     return pf;
@@ -123,6 +123,9 @@ namespace Autodesk.Revit.DB
                 default: throw new InvalidDataException("Unknown element kind in model file: " + kind);
             }
         }
+
+        /// <summary>A built-in category by its name without OST_.</summary>
+        static Category CategoryNamed(Document doc, string name) => Category.GetCategory(doc, (BuiltInCategory)Enum.Parse(typeof(BuiltInCategory), "OST_" + name));
 
         /// <summary>Built-in parameter name, or a project parameter created on first use.</summary>
         static ElementId ParameterId(Document doc, string name) => Definition(doc, name, StorageType.String) is InternalDefinition d && d.BuiltInParameter != BuiltInParameter.INVALID ? new ElementId(d.BuiltInParameter) : Definition(doc, name, StorageType.String).Id;

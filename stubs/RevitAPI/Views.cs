@@ -279,12 +279,19 @@ namespace Autodesk.Revit.DB
             fields.Add(f);
             return f;
         }
-        public IList<SchedulableField> GetSchedulableFields() =>
-            view.Document.Elements.Where(e => e.Category != null && e.Category.Id == CategoryId)
-                .SelectMany(e => e.Parameters.Select(p => (ScheduleFieldType.Instance, p)).Concat(((IEnumerable<Parameter>)view.Document.GetElement(e.GetTypeId())?.Parameters ?? Enumerable.Empty<Parameter>()).Select(p => (ScheduleFieldType.ElementType, p))))
-                .Select(t => (t.Item1, d: t.p.Definition as InternalDefinition))
-                .Select(t => new SchedulableField(t.Item1, t.d.BuiltInParameter != BuiltInParameter.INVALID ? new ElementId(t.d.BuiltInParameter) : t.d.Id))
+        /// <summary>The parameters of the category's elements and of their types.</summary>
+        public IList<SchedulableField> GetSchedulableFields()
+        {
+            SchedulableField Field(ScheduleFieldType type, Parameter p)
+            {
+                var d = (InternalDefinition)p.Definition;
+                return new SchedulableField(type, d.BuiltInParameter != BuiltInParameter.INVALID ? new ElementId(d.BuiltInParameter) : d.Id);
+            }
+            return view.Document.Elements.Where(e => e.Category != null && e.Category.Id == CategoryId)
+                .SelectMany(e => e.Parameters.Select(p => Field(ScheduleFieldType.Instance, p))
+                    .Concat(view.Document.GetElement(e.GetTypeId())?.Parameters.Select(p => Field(ScheduleFieldType.ElementType, p)) ?? Enumerable.Empty<SchedulableField>()))
                 .Distinct().ToList();
+        }
         public IList<ScheduleFilter> GetFilters() => filters.ToList();
         public ScheduleFilter GetFilter(int i) => filters[i];
         public int GetFilterCount() => filters.Count;
