@@ -37,11 +37,11 @@ namespace Tests
         {
             string output = Start(out var doc, out var result, Example("areas.txt"), "CmdAreaCalculation", "--ui", "click:btRun");
             Assert.AreEqual(Result.Succeeded, result, output);
-            Assert.That(output, Does.Contain("Processed 4 Rooms and 2 Areas"));
+            Assert.That(output, Does.Contain("Processed 5 Rooms and 3 Areas"));
             var areaA = doc.GetElement(new ElementId(11L));
             Assert.AreEqual(120, areaA.LookupParameter("BRA-b").AsDouble(), 1e-9);
             Assert.AreEqual(80, areaA.LookupParameter("BRA-e").AsDouble(), 1e-9);
-            Assert.AreEqual(720, doc.ProjectInformation.LookupParameter("BRA-s").AsDouble(), 1e-9);
+            Assert.AreEqual(1120, doc.ProjectInformation.LookupParameter("BRA-s").AsDouble(), 1e-9);
             Assert.AreEqual(30, XLoader.Areas.AreaStorageEx.GetSettings(doc).ViewScheduleId);
         }
 
@@ -122,6 +122,13 @@ namespace Tests
             Assert.AreEqual("101" + nl + "102" + nl, Numbers(11), output);
             Assert.AreEqual(Numbers(11), Numbers(12));
             Assert.AreEqual("201" + nl, Numbers(13));
+
+            // Doors grouped on floor and unit: 1 and 12 is another group than 11 and 2.
+            output = Start(out doc, out _, Example("sheet.txt"), "CmdItemizeVaries", "--pick", "45",
+                "--ui", "boxSource=All Model Mark;boxWrite=Marks;click:btUpdate", "--ui", "click:Yes");
+            string Marks(long id) => doc.GetElement(new ElementId(id)).LookupParameter("Marks").AsString();
+            Assert.AreEqual("D1-12a" + nl + "D1-12b" + nl, Marks(21), output);
+            Assert.AreEqual("D11-2a" + nl + "D11-2b" + nl, Marks(23));
 
             output = Start(out _, out _, Example("sheet.txt"), "CmdItemizeVaries", "--pick", "42");
             Assert.That(output, Does.Contain("Schedule is itemized or does not contain any grouping"));

@@ -194,7 +194,7 @@ namespace XLoader {
         }
 
         private Form.DataGridView SectionDataGrid(TableView view, TableData tableData, SectionType sectionType) {
-            Form.DataGridView dataGridView = new Form.DataGridView();
+            Form.DataGridView dataGridView = new Form.DataGridView { AllowUserToAddRows = false };
             var sectionData = tableData.GetSectionData(sectionType);
             if (sectionData == null) return dataGridView;
             if (sectionData.NumberOfRows == 0) {

@@ -213,8 +213,9 @@ namespace XLoader
 
                 //Collect the grouped values
                 var groupKey = string.Empty;
-                // The key is the plain concatenation of the group values. For example, "L1" and
-                // "Door" give "L1Door". A field with no value adds nothing to the key.
+                // Each group value is ended by a separator that no value holds. For example, "L1"
+                // and "Door" give "L1\u0001Door\u0001", so "1" and "12" differ from "11" and "2",
+                // and a field with no value still keeps its place in the key.
                 foreach (var groupField in groupFields)
                 {
                     var parameter = GetParameter(ViewSchedule.Definition.GetField(groupField.FieldId).ParameterId, element);
@@ -222,6 +223,7 @@ namespace XLoader
                     {
                         groupKey += stringValue;
                     }
+                    groupKey += "\u0001";
                 }
 
                 //Get the value to fix

@@ -127,6 +127,8 @@ namespace Host
             var form = System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>().LastOrDefault(f => f.Visible && f.Modal && !seen.Contains(f));
             if (form == null) return;
             seen.Add(form);
+            // No window manager gives the dialog focus under Xvfb, so the host activates it once, as the desktop does.
+            typeof(System.Windows.Forms.Form).GetMethod("OnActivated", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { EventArgs.Empty });
             Console.WriteLine("[Dialog] " + form.GetType().Name + " \"" + form.Text + "\"");
             // The message box of WinForms under Mono keeps its text in a private field.
             if (form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance) is FieldInfo text)

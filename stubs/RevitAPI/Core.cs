@@ -60,7 +60,8 @@ namespace Autodesk.Revit.DB
             if (!builtIn.TryGetValue(id.Value, out var c))
             {
                 string n = Enum.IsDefined(typeof(BuiltInCategory), (int)id.Value) ? ((BuiltInCategory)id.Value).ToString().Replace("OST_", "") : "Category " + id;
-                builtIn[id.Value] = c = new Category(n, id);
+                // Levels are an annotation category in the host.
+                builtIn[id.Value] = c = new Category(n, id) { CategoryType = id.Value == (long)BuiltInCategory.OST_Levels ? CategoryType.Annotation : CategoryType.Model };
             }
             return c;
         }

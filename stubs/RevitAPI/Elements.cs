@@ -120,7 +120,9 @@ namespace Autodesk.Revit.DB
         public IList<IList<BoundarySegment>> GetBoundarySegments(SpatialElementBoundaryOptions options) =>
             Boundary.Select(l => (IList<BoundarySegment>)l.Select(c => new BoundarySegment(c, ElementId.InvalidElementId)).ToList()).ToList();
         public Location LocationPointOrNull => Location;
-        internal Solid Shape => Boundary.Count == 0 ? null : Solid.Extrude(CurveLoop.CreateViaTransform(Boundary[0], Transform.CreateTranslation(new XYZ(0, 0, (Level?.Elevation ?? 0) - Boundary[0].First().GetEndPoint(0).Z))), XYZ.BasisZ, Height);
+        /// <summary>The boundary loops moved up to the room's level.</summary>
+        internal IList<CurveLoop> LevelBoundary => Boundary.Select(l => CurveLoop.CreateViaTransform(l, Transform.CreateTranslation(new XYZ(0, 0, (Level?.Elevation ?? 0) - l.First().GetEndPoint(0).Z)))).ToList();
+        internal Solid Shape => Boundary.Count == 0 ? null : Solid.Extrude(LevelBoundary[0], XYZ.BasisZ, Height);
         public override GeometryElement get_Geometry(Options options) => Shape == null ? base.get_Geometry(options) : new GeometryElement(Shape);
         public override BoundingBoxXYZ get_BoundingBox(View view) => Shape?.GetBoundingBox() ?? base.get_BoundingBox(view);
         public bool IsPointInRoom(XYZ p) => Shape != null && Shape.Contains(p);
@@ -137,6 +139,9 @@ namespace Autodesk.Revit.DB
         {
             doc.CheckModifiable();
             var s = new DirectShape(doc) { Category = Category.GetCategory(doc, categoryId), Name = "Direct Shape" };
+            // Every model element has Comments in the host.
+            var comments = BuiltInParameter.ALL_MODEL_INSTANCE_COMMENTS;
+            s.AddParameter(new InternalDefinition { Name = LabelUtils.GetLabelFor(comments), BuiltInParameter = comments, Id = new ElementId(comments) }, StorageType.String, null);
             doc.Add(s);
             return s;
         }
@@ -208,7 +213,7 @@ namespace Autodesk.Revit.DB
     {
         public ImageInstance(Document d) : base(d) { }
         public double Width { get; set; } public double Height { get; set; }
-        public static ImageInstance Create(Document doc, View view, ElementId typeId, ImagePlacementOptions options) { doc.CheckModifiable(); var i = new ImageInstance(doc) { OwnerViewId = view.Id, TypeId = typeId, Name = "Image" }; doc.Add(i); return i; }
+        public static ImageInstance Create(Document doc, View view, ElementId typeId, ImagePlacementOptions options) { doc.CheckModifiable(); var i = new ImageInstance(doc) { OwnerViewId = view.Id, TypeId = typeId, Name = "Image", Category = Category.GetCategory(doc, BuiltInCategory.OST_RasterImages), Location = new LocationPoint { Point = options.Location } }; doc.Add(i); return i; }
     }
 
     public class Revision : Element

@@ -48,7 +48,8 @@ namespace Autodesk.Revit.DB
             foreach (var id in ids)
             {
                 var e = source.Document.GetElement(id);
-                var c = new Element(doc) { Name = e.Name, Category = e.Category, TypeId = e.TypeId, OwnerViewId = target.Id, Box = e.Box };
+                var c = e is ImageInstance image ? new ImageInstance(doc) { Width = image.Width, Height = image.Height } : new Element(doc);
+                c.Name = e.Name; c.Category = e.Category; c.TypeId = e.TypeId; c.OwnerViewId = target.Id; c.Box = e.Box;
                 doc.Add(c); copies.Add(c.Id);
             }
             return copies;
@@ -88,6 +89,6 @@ namespace Autodesk.Revit.DB.IFC
 {
     public static class ExporterIFCUtils
     {
-        public static IList<CurveLoop> GetRoomBoundaryAsCurveLoopArray(SpatialElement e, SpatialElementBoundaryOptions o, bool sort) => e.Boundary;
+        public static IList<CurveLoop> GetRoomBoundaryAsCurveLoopArray(SpatialElement e, SpatialElementBoundaryOptions o, bool sort) => e.LevelBoundary;
     }
 }

@@ -211,7 +211,10 @@ namespace Autodesk.Revit.DB
         public FilteredElementCollector(Document doc, ElementId viewId)
         {
             var view = doc.GetElement(viewId) as View;
-            items = doc.Elements.Where(e => e.OwnerViewId == viewId || !e.ViewSpecific && !(e is ElementType) && !(e is View) && view != null && view.ViewType != ViewType.DrawingSheet && !view.Hidden.Contains(e.Id) && !view.HiddenCategories.Contains(e.Category?.Id ?? ElementId.InvalidElementId)).ToList();
+            // A schedule gives the elements in its rows; a plan leaves out what stands on another level.
+            if (view is ViewSchedule schedule) { items = schedule.Rows(); return; }
+            items = doc.Elements.Where(e => e.OwnerViewId == viewId || !e.ViewSpecific && !(e is ElementType) && !(e is View) && view != null && view.ViewType != ViewType.DrawingSheet && !view.Hidden.Contains(e.Id) && !view.HiddenCategories.Contains(e.Category?.Id ?? ElementId.InvalidElementId)
+                && !(view is ViewPlan && e.LevelId != ElementId.InvalidElementId && e.LevelId != view.LevelId)).ToList();
         }
         public FilteredElementCollector(Document doc, ICollection<ElementId> ids) { var set = new HashSet<ElementId>(ids); items = doc.Elements.Where(e => set.Contains(e.Id)).ToList(); }
         public FilteredElementCollector OfClass(Type t) => WherePasses(new ElementClassFilter(t));

@@ -21,7 +21,7 @@ namespace Autodesk.Revit.DB
                 var line = raw.Trim();
                 if (line.Length == 0 || line.StartsWith("#")) continue;
                 var kind = line.Split(' ')[0];
-                var a = Regex.Matches(line.Substring(kind.Length), "([\\w.:]+)(?:=(\"[^\"]*\"|\\S+))?").Cast<Match>()
+                var a = Regex.Matches(line.Substring(kind.Length), "([\\w.:-]+)(?:=(\"[^\"]*\"|\\S+))?").Cast<Match>()
                     .ToDictionary(m => m.Groups[1].Value, m => m.Groups[2].Success ? m.Groups[2].Value.Trim('"') : "");
                 if (kind == "title" || kind == "select" || kind == "pick" || kind == "answer")
                     a = new Dictionary<string, string> { [line.Substring(kind.Length).Trim()] = "" };
@@ -110,6 +110,7 @@ namespace Autodesk.Revit.DB
                 case "Revision":
                     return new Revision(doc) { SequenceNumber = (int)Num("sequence", 1), Description = Get("description", ""), RevisionDate = Get("date", ""), IssuedBy = Get("by", ""), IssuedTo = Get("to", ""), Issued = a.ContainsKey("issued") };
                 case "RevisionCloud": return new RevisionCloud(doc) { RevisionId = new ElementId(long.Parse(Get("revision"))) };
+                case "ImageInstance": return new ImageInstance(doc) { Width = Num("width"), Height = Num("height"), Category = Category.GetCategory(doc, BuiltInCategory.OST_RasterImages) };
                 case "TextNoteType": return new TextNoteType(doc);
                 case "ProjectInfo": return new ProjectInfo(doc) { Category = Category.GetCategory(doc, BuiltInCategory.OST_ProjectInformation) };
                 case "Element": return new Element(doc);

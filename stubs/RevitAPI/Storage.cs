@@ -70,7 +70,8 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
         public T Get<T>(Field field)
         {
             if (field == null) throw new Exceptions.ArgumentException("The field is not in the schema.");
-            if (values.TryGetValue(field.FieldName, out var v)) return (T)v;
+            // As the host does, a map or an array is read as a copy of what is stored.
+            if (values.TryGetValue(field.FieldName, out var v)) return field.ContainerType == ContainerType.Simple ? (T)v : (T)Activator.CreateInstance(v.GetType(), v);
             if (field.ContainerType == ContainerType.Map) return (T)Activator.CreateInstance(typeof(Dictionary<,>).MakeGenericType(field.KeyType, field.ValueType));
             if (field.ContainerType == ContainerType.Array) return (T)Activator.CreateInstance(typeof(List<>).MakeGenericType(field.ValueType));
             return field.ValueType == typeof(string) ? (T)(object)"" : default;

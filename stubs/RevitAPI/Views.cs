@@ -94,7 +94,7 @@ namespace Autodesk.Revit.DB
             var sheet = new ViewSheet(doc) { SheetNumber = n.ToString(), Name = "Unnamed" };
             doc.Add(sheet);
             if (titleBlockTypeId != ElementId.InvalidElementId && doc.GetElement(titleBlockTypeId) is FamilySymbol s)
-                doc.Add(new FamilyInstance(doc) { TypeId = s.Id, Category = Category.GetCategory(doc, BuiltInCategory.OST_TitleBlocks), OwnerViewId = sheet.Id, Name = s.Name });
+                doc.Add(new FamilyInstance(doc) { TypeId = s.Id, Category = Category.GetCategory(doc, BuiltInCategory.OST_TitleBlocks), OwnerViewId = sheet.Id, Name = s.Name, Location = new LocationPoint { Point = XYZ.Zero } });
             return sheet;
         }
         public static ViewSheet CreatePlaceholder(Document doc) { var s = Create(doc, ElementId.InvalidElementId); s.IsPlaceholder = true; return s; }
@@ -353,7 +353,8 @@ namespace Autodesk.Revit.DB
             while (Columns.Count <= col) Columns.Add(0.1);
             cells[row][col] = text;
         }
-        public CellType GetCellType(int row, int col) => string.IsNullOrEmpty(GetCellText(row, col)) ? CellType.Blank : CellType.Text;
+        /// <summary>A field's cell is a parameter cell, empty or not; only a cell with neither field nor text is blank.</summary>
+        public CellType GetCellType(int row, int col) => GetCellParamId(row, col) != ElementId.InvalidElementId ? CellType.Parameter : string.IsNullOrEmpty(GetCellText(row, col)) ? CellType.Blank : CellType.Text;
         public ElementId GetCellParamId(int row, int col) => row < paramIds.Count && col < paramIds[row].Count ? paramIds[row][col] : ElementId.InvalidElementId;
         public ElementId GetCellParamId(int col) => GetCellParamId(0, col);
         public double GetColumnWidth(int col) => Columns[col];
