@@ -104,6 +104,8 @@ namespace Autodesk.Revit.DB
         public BuiltInParameter BuiltInParameter { get; set; } = BuiltInParameter.INVALID;
         public ElementId Id { get; set; } = ElementId.InvalidElementId;
         public bool VariesAcrossGroups { get; set; }
+        /// <summary>The definition of a built-in parameter, named by its label.</summary>
+        internal static InternalDefinition BuiltIn(BuiltInParameter bip, ForgeTypeId type) => new InternalDefinition { Name = LabelUtils.GetLabelFor(bip), BuiltInParameter = bip, Id = new ElementId(bip), DataType = type };
     }
 
     public class ExternalDefinition : Definition

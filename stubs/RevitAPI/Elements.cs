@@ -140,8 +140,7 @@ namespace Autodesk.Revit.DB
             doc.CheckModifiable();
             var s = new DirectShape(doc) { Category = Category.GetCategory(doc, categoryId), Name = "Direct Shape" };
             // Every model element has Comments in the host.
-            var comments = BuiltInParameter.ALL_MODEL_INSTANCE_COMMENTS;
-            s.AddParameter(new InternalDefinition { Name = LabelUtils.GetLabelFor(comments), BuiltInParameter = comments, Id = new ElementId(comments) }, StorageType.String, null);
+            s.AddParameter(InternalDefinition.BuiltIn(BuiltInParameter.ALL_MODEL_INSTANCE_COMMENTS, SpecTypeId.String.Text), StorageType.String, null);
             doc.Add(s);
             return s;
         }

@@ -133,7 +133,7 @@ namespace Autodesk.Revit.DB
 
         static InternalDefinition Definition(Document doc, string name, StorageType type)
         {
-            if (Enum.TryParse(name, out BuiltInParameter bip)) return new InternalDefinition { Name = LabelUtils.GetLabelFor(bip), BuiltInParameter = bip, Id = new ElementId(bip), DataType = Spec(type) };
+            if (Enum.TryParse(name, out BuiltInParameter bip)) return InternalDefinition.BuiltIn(bip, Spec(type));
             var pe = doc.Elements.OfType<ParameterElement>().FirstOrDefault(p => p.Name == name);
             if (pe == null)
             {
