@@ -160,6 +160,11 @@ namespace Tests
             string output = Start(out _, out _, Example("sheet.txt"), "CmdRevisionsUI");
             Assert.That(output, Does.Contain("| Rooms renumbered | A200 Rooms | Rooms | 1 | 1 | C1 | Numbers changed"));
             Assert.That(output, Does.Contain("| Kitchen added |  |  | 2 |"));
+            Assert.That(output, Does.Contain("| 2026 Week 53\n  |   Friday (01.01) New year"));
+
+            // The issued filter stays when the user comes back to the dialog.
+            output = Start(out _, out _, Example("sheet.txt"), "CmdRevisionsUI", "--ui", "checkBoxIssued=true;activate");
+            Assert.That(output, Does.Not.Contain("| Rooms renumbered |"));
 
             output = Start(out _, out var result, Example("readonly.txt"), "CmdRevisionsUI");
             Assert.AreEqual(Result.Succeeded, result);

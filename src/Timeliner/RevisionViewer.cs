@@ -173,10 +173,10 @@ namespace Timeliner
                 RevCache = list;
 
                 
-            // Sorting by year, then week, then date string and sheet number keeps one calendar
+            // Sorting by year, then week, then date and sheet number keeps one calendar
             // week's rows together. A revision whose date could not be parsed has week -1 and the
             // current year, so it sorts ahead of every parsed week of this year.
-            RevCache = new SortableBindingList<RevisionCache>(RevCache.OrderBy(t => t.RevisionYear).ThenBy(t => t.RevisionWeek).ThenBy(t => t.RevisionDate).ThenBy(t => t.SheetNumber).ToList());
+            RevCache = new SortableBindingList<RevisionCache>(RevCache.OrderBy(t => t.RevisionYear).ThenBy(t => t.RevisionWeek).ThenBy(t => t.DateTime).ThenBy(t => t.SheetNumber).ToList());
 
         }
 
@@ -312,7 +312,7 @@ namespace Timeliner
                 currentDate = parsedDate;
                 revisionDate = parsedDate.ToString("dd.MM.yy");
                 week = GetWeekNumber(parsedDate);
-                currentYear = System.Globalization.CultureInfo.CurrentCulture.Calendar.GetYear(parsedDate);
+                currentYear = System.Globalization.CultureInfo.CurrentCulture.Calendar.GetYear(parsedDate.AddDays(3 - ((int)parsedDate.DayOfWeek + 6) % 7));
                 day = System.Globalization.CultureInfo.CurrentCulture.Calendar.GetDayOfWeek(parsedDate).ToString();
             }
 
@@ -359,10 +359,9 @@ namespace Timeliner
 
         public int GetWeekNumber(DateTime date)
         {
-            // FirstFourDayWeek with Monday as the first day follows the ISO 8601 week rule for
-            // most dates. The year used beside it comes from GetYear, so early-January days in
-            // week 52 or 53 are grouped with the new year, e.g. 2021-01-01 becomes "2021 Week 53".
-            return System.Globalization.CultureInfo.CurrentCulture.Calendar.GetWeekOfYear(date, System.Globalization.CalendarWeekRule.FirstFourDayWeek, DayOfWeek.Monday);
+            // The ISO 8601 week and its year are those of the week's Thursday, which FirstFourDayWeek
+            // with Monday as the first day numbers right, e.g. 2021-01-01 is "2020 Week 53".
+            return System.Globalization.CultureInfo.CurrentCulture.Calendar.GetWeekOfYear(date.AddDays(3 - ((int)date.DayOfWeek + 6) % 7), System.Globalization.CalendarWeekRule.FirstFourDayWeek, DayOfWeek.Monday);
         }
 
         private Dictionary<ElementId, RevisionData> GetAllRevisions()
@@ -506,7 +505,7 @@ namespace Timeliner
             try
             {
                 GetRevisionsCache();
-                dataGridView1.DataSource = RevCache;
+                checkBoxIssued_CheckedChanged(checkBoxIssued, EventArgs.Empty);
                 InitDataGridView();
 
                 PopulateTreeView(RevCache);
@@ -558,7 +557,7 @@ namespace Timeliner
                 }
 
                 dataGridView1[i, 0] = comboBoxCell;
-                comboBoxCell.Value = pairs.ElementAt(i).Value;
+                comboBoxCell.Value = pairs.ElementAt(i).Key;
             }
         }
 
@@ -613,7 +612,7 @@ namespace Timeliner
         {
             DataGridView dgv = sender as DataGridView;
 
-            if (dgv.Columns[e.ColumnIndex].ReadOnly == true) return;
+            if (e.ColumnIndex < 0 || dgv.Columns[e.ColumnIndex].ReadOnly == true) return;
 
             var cnt = dgv.SelectedRows.Count;
         }

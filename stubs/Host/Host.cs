@@ -5,7 +5,8 @@
 //   IExternalCommand.Execute and prints its Result, message and what it changed in the model.
 //   Each --ui argument scripts one WinForms dialog in the order they open: "name=value" sets a
 //   control (text box, check box, combo item by its text, grid cell "grid[row,col]=value"),
-//   "click:name" clicks a button. A dialog still open after its actions is printed and closed.
+//   "click:name" clicks a button, "activate" activates the dialog again as when the user comes back to
+//   it from another window. A dialog still open after its actions is printed and closed.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -128,7 +129,7 @@ namespace Host
             if (form == null) return;
             seen.Add(form);
             // No window manager gives the dialog focus under Xvfb, so the host activates it once, as the desktop does.
-            typeof(System.Windows.Forms.Form).GetMethod("OnActivated", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { EventArgs.Empty });
+            Activate(form);
             Console.WriteLine("[Dialog] " + form.GetType().Name + " \"" + form.Text + "\"");
             // The message box of WinForms under Mono keeps its text in a private field.
             if (form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance) is FieldInfo text)
@@ -138,6 +139,9 @@ namespace Host
             // found by the next tick.
             form.BeginInvoke(new Action(() => Script(form, script)));
         }
+
+        static void Activate(System.Windows.Forms.Form form) =>
+            typeof(System.Windows.Forms.Form).GetMethod("OnActivated", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { EventArgs.Empty });
 
         static void Script(System.Windows.Forms.Form form, string script)
         {
@@ -164,6 +168,11 @@ namespace Host
             {
                 Console.WriteLine("[Dialog] click " + action.Substring(6));
                 ((Button)Find(form, action.Substring(6))).PerformClick();
+                return;
+            }
+            if (action == "activate")
+            {
+                Activate(form);
                 return;
             }
             int eq = action.IndexOf('=');
