@@ -37,11 +37,11 @@ namespace Tests
         {
             string output = Start(out var doc, out var result, Example("areas.txt"), "CmdAreaCalculation", "--ui", "click:btRun");
             Assert.AreEqual(Result.Succeeded, result, output);
-            Assert.That(output, Does.Contain("Processed 5 Rooms and 3 Areas"));
+            Assert.That(output, Does.Contain("Processed 5 Rooms and 4 Areas"));
             var areaA = doc.GetElement(new ElementId(11L));
             Assert.AreEqual(120, areaA.LookupParameter("BRA-b").AsDouble(), 1e-9);
             Assert.AreEqual(80, areaA.LookupParameter("BRA-e").AsDouble(), 1e-9);
-            Assert.AreEqual(1120, doc.ProjectInformation.LookupParameter("BRA-s").AsDouble(), 1e-9);
+            Assert.AreEqual(1220, doc.ProjectInformation.LookupParameter("BRA-s").AsDouble(), 1e-9);
             Assert.AreEqual(30, XLoader.Areas.AreaStorageEx.GetSettings(doc).ViewScheduleId);
         }
 
@@ -50,9 +50,10 @@ namespace Tests
         {
             string output = Start(out var doc, out var result, Example("areas.txt"), "CmdHideOtherAreasAndRooms");
             Assert.AreEqual(Result.Succeeded, result, output);
-            Assert.That(output, Does.Contain("3 elements hidden"));
+            // Area 14, with no department, comes ahead of zone A's area and is hidden with zone B.
+            Assert.That(output, Does.Contain("4 elements hidden"));
             var plan = (View)doc.GetElement(new ElementId(2L));
-            Assert.IsTrue(new[] { 12L, 23L, 24L }.All(id => doc.GetElement(new ElementId(id)).IsHidden(plan)));
+            Assert.IsTrue(new[] { 12L, 14L, 23L, 24L }.All(id => doc.GetElement(new ElementId(id)).IsHidden(plan)));
             Assert.IsFalse(doc.GetElement(new ElementId(21L)).IsHidden(plan));
 
             output = Start(out _, out result, Example("rooms-without-zonename.txt"), "CmdHideOtherAreasAndRooms");

@@ -96,12 +96,11 @@ namespace XLoader
 							var geinst = ge.Where(t => t is GeometryInstance).Cast<GeometryInstance>();
 							foreach(GeometryInstance geometryInstance in geinst)
 							{
-								// Each pass replaces the previous result, so only the last
-								// instance's solids are kept.
-								solids = geometryInstance.GetInstanceGeometry()
+								// Each pass adds the instance's solids to those found before.
+								solids = solids.Concat(geometryInstance.GetInstanceGeometry()
 									.Where(t => t is Solid)
 									.Cast<Solid>()
-									.Where(t => t.Volume > 0);
+									.Where(t => t.Volume > 0));
 							}
 						}
 
@@ -131,17 +130,20 @@ namespace XLoader
 									curves.Append( curve );
 								}
 
+								SubTransaction sub = new SubTransaction( uidoc.Document );
+								sub.Start();
 								try
 								{
 									// NewOpening with false treats the curves as a profile cut in
 									// the host rather than a perpendicular cut.
 									uidoc.Document.Create.NewOpening( host, curves, false );
+									sub.Commit();
 									nbrCreated++;
 								}
 								catch
 								{
 									report.Add( $"[{element.Id.ToString()}] Failed to create opening." );
-									tr.RollBack();
+									sub.RollBack();
 								}
 							}
 						}

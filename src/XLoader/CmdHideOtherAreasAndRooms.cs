@@ -201,8 +201,8 @@ namespace XLoader
                 {
                     var name = parameter.AsString();
 
-                    // A parameter with no value gives a null name, which makes EndsWith throw.
-                    if (view.Name.EndsWith(name))
+                    // A parameter with no value gives a null or empty name, which matches no view.
+                    if (!string.IsNullOrEmpty(name) && view.Name.EndsWith(name))
                     {
                         area = (Area)item;
                         return true;

@@ -79,6 +79,8 @@ namespace Autodesk.Revit.DB
                     SpatialElement s = kind == "Room" ? new Room(doc) { Category = Category.GetCategory(doc, BuiltInCategory.OST_Rooms) } : (SpatialElement)new Area(doc) { Category = Category.GetCategory(doc, BuiltInCategory.OST_Areas) };
                     s.Height = Num("height", 10);
                     s.Number = Get("number", "");
+                    // The host gives every room and area its department, empty until set.
+                    if (!a.ContainsKey("p.ROOM_DEPARTMENT")) s.AddParameter(InternalDefinition.BuiltIn(BuiltInParameter.ROOM_DEPARTMENT, SpecTypeId.String.Text), StorageType.String, null);
                     if (Get("boundary") is string b) { var p = Points(b); s.Boundary.Add(CurveLoop.Create(p.Select((x, i) => (Curve)Line.CreateBound(x, p[(i + 1) % p.Count])).ToList())); s.Location = new LocationPoint { Point = new XYZ(p.Average(x => x.X), p.Average(x => x.Y), 0) }; }
                     return s;
                 case "ViewPlan": return new ViewPlan(doc) { ViewType = (ViewType)Enum.Parse(typeof(ViewType), Get("viewtype", "FloorPlan")) };
