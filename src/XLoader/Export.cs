@@ -28,21 +28,22 @@ namespace XLoader {
                 var exportDatas = GetTableViewData(Doc);
                 var common = exportDatas.Where(t => t.ExportTarget == ExportTarget.CommonFile).ToList();
                 var single = exportDatas.Where(t => t.ExportTarget == ExportTarget.SingleFile).ToList();
-                // Returns false only when no schedule is marked for export; after any exception
-                // below the method still returns true.
+                // Returns false when no schedule is marked for export or a workbook fails, which
+                // quits Excel; after any other exception below the method still returns true.
                 if (common.Count + single.Count == 0) {
+                    excelApp.Quit();
                     return false;
                 }
                 // Common-file schedules go first and share one workbook, then each single-file
                 // schedule opens its own workbook from its ExistingPath.
-                ExportExcel(Doc, excelApp, common, true);
-                ExportExcel(Doc, excelApp, single, false);
+                if (!ExportExcel(Doc, excelApp, common, true) && common.Count > 0) return false;
+                if (!ExportExcel(Doc, excelApp, single, false) && single.Count > 0) return false;
                 excelApp.DisplayAlerts = true;
                 excelApp.Workbooks.Close();
                 excelApp.Quit();
             }
             catch (Exception ex) {
-                System.Windows.MessageBox.Show("Error",ex.Message);
+                System.Windows.MessageBox.Show(ex.Message, "Error");
                 excelApp?.Workbooks.Close();
                 excelApp?.Quit();
             }
@@ -113,7 +114,7 @@ namespace XLoader {
                 // Any failure drops unsaved changes in the open workbook and quits Excel, so the
                 // schedules that follow in this batch are not exported.
                 workbook?.Close(false);
-                System.Windows.MessageBox.Show(viewName, ex.Message);
+                System.Windows.MessageBox.Show(ex.Message, viewName);
                 excelApp.Quit();
                 return false;
             }
@@ -121,10 +122,9 @@ namespace XLoader {
 
         private static string GetValidWorkSheetName(TableView tableView) {
             // Cut to 27 characters, below Excel's 31-character sheet name limit. Characters
-            // invalid in file names become "_"; this set is not the same as the characters Excel
-            // forbids in sheet names.
+            // invalid in file names, and those Excel forbids in sheet names, become "_".
             var viewName = tableView.Name.Length > 27 ? tableView.Name.Substring(0, 27) : tableView.Name;
-            return string.Join("_", viewName.Split(System.IO.Path.GetInvalidFileNameChars()));
+            return string.Join("_", viewName.Split(System.IO.Path.GetInvalidFileNameChars().Concat(new[] { ':', '\\', '/', '?', '*', '[', ']' }).ToArray()));
         }
 
         private static Excel.Worksheet GetOrCreateWorkSheet(Excel.Workbook workbook, object excelDefaultTemplate, string name, LocalExportSettings setting) {
@@ -155,12 +155,14 @@ namespace XLoader {
                 return currentWs;
             }
             else {
-                // Overwrite mode deletes the sheet of the same name and adds a new one from the
-                // template; if renaming fails the sheet keeps Excel's default name.
-                if (currentWs != null) {
-                    currentWs.Delete();
-                }
+                // Overwrite mode adds a new sheet from the template, then deletes the sheet of the
+                // same name, which may be the workbook's only one; if renaming fails the sheet
+                // keeps Excel's default name.
+                var oldWs = currentWs;
                 currentWs = workbook.Sheets.Add(Type.Missing, Type.Missing, Type.Missing, excelDefaultTemplate) as Excel.Worksheet;
+                if (oldWs != null) {
+                    oldWs.Delete();
+                }
                 try {
                     currentWs.Name = name; 
                 } catch {
@@ -201,9 +203,9 @@ namespace XLoader {
                 return dataGridView;
             }
             for (int col = sectionData.FirstColumnNumber; col <= sectionData.LastColumnNumber; col++) {
-                // Columns are created only where row 0 is not blank, so the grid may have fewer
-                // columns than the section.
-                if (sectionData.GetCellType(0, col) != CellType.Blank) {
+                // Columns are created only where some row is not blank, so the grid may have fewer
+                // columns than the section, but as many as any row's non-blank cells.
+                if (Enumerable.Range(sectionData.FirstRowNumber, sectionData.NumberOfRows - sectionData.FirstRowNumber).Any(row => sectionData.GetCellType(row, col) != CellType.Blank)) {
                     var dataGridViewColumn = new Form.DataGridViewTextBoxColumn();
                     dataGridViewColumn.Width = sectionData.GetColumnWidthInPixels(col);
                     dataGridViewColumn.Name = Guid.NewGuid().ToString();
@@ -228,14 +230,13 @@ namespace XLoader {
 
                 int iCol = 0;
                 for (int col = sectionData.FirstColumnNumber; col <= sectionData.LastColumnNumber; col++) {
-                    // iCol counts the grid columns already filled and is also passed to
-                    // GetCellType and GetTableCellStyle, while the text is read with the section
-                    // column col.
-                    if (sectionData.GetCellType(row, iCol) != CellType.Blank) {
+                    // iCol counts the grid columns already filled; type, text and style are read
+                    // with the section column col.
+                    if (sectionData.GetCellType(row, col) != CellType.Blank) {
                         var txt = view.GetCellText(sectionType, row, col);
                         txt = txt ?? "";
                         dataGridViewRow.Cells[iCol].Value = txt;
-                        var style = sectionData.GetTableCellStyle(row, iCol);
+                        var style = sectionData.GetTableCellStyle(row, col);
                         dataGridViewRow.Cells[iCol].Tag = style;
                         iCol++;
                     }

@@ -50,7 +50,7 @@ namespace XLoader {
             Mode = GetExportMode(row.Cells[4] as DataGridViewComboBoxCell);
             BodyOnly = GetComboBoolValue(row.Cells[5] as DataGridViewComboBoxCell);
             RowStart = GetRowStartValue(row.Cells[6] as DataGridViewTextBoxCell);
-            string col_name = (string)row.Cells[7].Value;
+            string col_name = row.Cells[7].Value as string ?? "";
             // An empty column name gives 0; GetSettings and SaveSettings later turn a stored 0
             // into column 1.
             ColStart = ColumnNameToNumber(col_name);
@@ -105,7 +105,7 @@ namespace XLoader {
         }
 
         private int GetIntegerValue(DataGridViewTextBoxCell cbxCell) {
-            var txt = cbxCell.Value.ToString();
+            var txt = cbxCell.Value?.ToString();
             if (string.IsNullOrEmpty(txt)) {
                 return 1;
             }
@@ -117,7 +117,7 @@ namespace XLoader {
         }
 
         private int GetRowStartValue(DataGridViewTextBoxCell cbxCell) {
-            var txt = cbxCell.Value.ToString();
+            var txt = cbxCell.Value?.ToString();
             if (string.IsNullOrEmpty(txt)) {
                 return 0;
             }

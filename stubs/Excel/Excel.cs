@@ -80,7 +80,8 @@ namespace Microsoft.Office.Interop.Excel
         internal Worksheet(IXLWorksheet s) { Sheet = s; Cells = new Range(s, null); }
         public string Name { get => Sheet.Name; set => Sheet.Name = value; }
         public Range Cells { get; }
-        public void Delete() => Sheet.Delete();
+        /// <summary>As in Excel, a workbook keeps at least one sheet.</summary>
+        public void Delete() { if (Sheet.Workbook.Worksheets.Count == 1) throw new System.Runtime.InteropServices.COMException("A workbook must contain at least one visible worksheet."); Sheet.Delete(); }
         public RangeIndexer Range => new RangeIndexer(this);
     }
 
