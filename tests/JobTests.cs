@@ -106,8 +106,18 @@ namespace Tests
             var sheet = doc.Elements.OfType<ViewSheet>().Single(s => s.Name == "D-900");
             var instance = doc.Elements.OfType<ScheduleSheetInstance>().Single(i => i.OwnerViewId == sheet.Id);
             var body = ((ViewSchedule)doc.GetElement(instance.ScheduleId)).GetTableData().GetSectionData(SectionType.Body);
-            Assert.AreEqual("D1", body.GetCellText(body.NumberOfRows - 1, 0), output);
+            // Both door types marked D-900 share its one schedule and sheet.
+            Assert.AreEqual("D3", body.GetCellText(body.NumberOfRows - 1, 0), output);
+            Assert.AreEqual("D1", body.GetCellText(body.NumberOfRows - 2, 0));
             Assert.AreEqual(1, doc.Elements.OfType<ViewSheet>().Count(s => s.Name == "D-1000"));
+
+            // An image file for a sheet, but no image on the template sheet to place it by.
+            string dir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "sheets-image");
+            System.IO.Directory.CreateDirectory(System.IO.Path.Combine(dir, "Image"));
+            System.IO.File.Copy(Example("schedules.txt"), System.IO.Path.Combine(dir, "schedules.txt"), true);
+            System.IO.File.WriteAllText(System.IO.Path.Combine(dir, "Image", "D-900.png"), "");
+            output = Start(out doc, out _, System.IO.Path.Combine(dir, "schedules.txt"), "CmdCreateRoomSheets", "--ui", "cbParameter=All Model Type Mark;click:btCreate");
+            Assert.AreEqual(1, doc.Elements.OfType<ViewSheet>().Count(s => s.Name == "D-1000"), output);
 
             output = Start(out _, out _, Example("zones.txt"), "CmdCreateRoomSheets");
             Assert.That(output, Does.Contain("1. Active view needs to be a Sheet."));

@@ -84,9 +84,9 @@ namespace XLoader
                     continue;
 
                 // Widths are keyed by parameter id, so columns match across schedules by parameter
-                // rather than position; two visible fields sharing one parameter id make Add
-                // throw.
-                fieldNameWidthDict.Add(field.ParameterId, field.GridColumnWidth);
+                // rather than position; of two visible fields sharing one parameter id, such as
+                // calculated or count fields, the later one's width is kept.
+                fieldNameWidthDict[field.ParameterId] = field.GridColumnWidth;
             }
 
             using (Transaction tx = new Transaction(uidoc.Document, "Normalize Schedule Width"))

@@ -442,11 +442,11 @@ namespace XLoader
                 {
                     return false;
                 }
-                // Family name and type name are filled in only when the parameter's owner is
-                // itself an ElementType. On an instance, these branches leave the value empty.
+                // Family name and type name come from the parameter's owner when it is an
+                // ElementType, else from the owner's type.
                 if (parameter.Id == new ElementId(BuiltInParameter.ELEM_FAMILY_PARAM))
                 {
-                    if (element is ElementType type)
+                    if ((element as ElementType ?? element.Document.GetElement(element.GetTypeId())) is ElementType type)
                     {
                         value = type.FamilyName;
                     }
@@ -457,7 +457,7 @@ namespace XLoader
                 }
                 else if (parameter.Id == new ElementId(BuiltInParameter.ELEM_TYPE_PARAM))
                 {
-                    if (element is ElementType type)
+                    if ((element as ElementType ?? element.Document.GetElement(element.GetTypeId())) is ElementType type)
                     {
                         value = type.Name;
                     }
@@ -658,8 +658,8 @@ namespace XLoader
                     // If both chunks contain numeric characters, sort them numerically
                     if (char.IsDigit(thisChunk[0]) && char.IsDigit(thatChunk[0]))
                     {
-                        long thisNumericChunk = Convert.ToInt64(thisChunk.ToString());
-                        long thatNumericChunk = Convert.ToInt64(thatChunk.ToString());
+                        System.Numerics.BigInteger thisNumericChunk = System.Numerics.BigInteger.Parse(thisChunk.ToString());
+                        System.Numerics.BigInteger thatNumericChunk = System.Numerics.BigInteger.Parse(thatChunk.ToString());
 
                         if (thisNumericChunk < thatNumericChunk)
                         {

@@ -144,6 +144,12 @@ namespace Autodesk.Revit.DB
     {
         public ViewSchedule(Document d) : base(d) { ViewType = ViewType.Schedule; Definition = new ScheduleDefinition(this); }
         public ScheduleDefinition Definition { get; }
+        /// <summary>As in the host, two schedules cannot share a name.</summary>
+        public override string Name
+        {
+            get => base.Name;
+            set { if (Document.Elements.OfType<ViewSchedule>().Any(v => v != this && v.Name == value)) throw new Exceptions.ArgumentException("Name must be unique."); base.Name = value; }
+        }
         public bool IsTitleblockRevisionSchedule { get; set; }
         public bool IsInternalKeynoteSchedule => false;
         public bool IsInternalKeynoteScheduled => false;

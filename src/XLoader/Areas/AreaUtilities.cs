@@ -222,6 +222,8 @@ namespace XLoader.Areas
                         if (!XUtils.ElementIsAvailable(levelCheck, out var msg))
                         {
                             paramsMissing.Add(msg);
+                            // Counted as handled, so the reset below leaves it alone as well.
+                            level_BRA_b_handled.Add(levelCheck.Id);
                             continue;
                         }
                         SetDoubleParameter(areaByLevel, levelCheck.get_Parameter(AreaParameterUtil.GuidBRAb));
@@ -324,13 +326,13 @@ namespace XLoader.Areas
         }
 
         /// <summary>
-        /// Returns true when two or more of the regions sit in plan views on the same level. Two
-        /// regions in one view count as well, since each region contributes its view.
+        /// Returns true when the regions sit in two or more plan views on the same level. Two
+        /// regions in one view count as one view.
         /// </summary>
         internal bool InValidRegions(Document doc, List<FilledRegion> regions)
         {
             if (regions.Count == 0) { return false; }
-            return regions.Select(t => Doc.GetElement(t.OwnerViewId)).Cast<View>()
+            return regions.Select(t => t.OwnerViewId).Distinct().Select(t => Doc.GetElement(t)).Cast<View>()
                 .Where(s => s.ViewType == ViewType.AreaPlan || s.ViewType == ViewType.FloorPlan)
                 .GroupBy(t => t.LevelId)
                 .Any(t => t.Count() > 1);

@@ -28,8 +28,8 @@ namespace XLoader.RoomSchedules
             Settings = settings;
 
             // ToDictionary throws on a duplicate key, so this constructor fails if two
-            // non-template schedules share a name. The dictionary is filled once here and is not
-            // updated as schedules are created.
+            // non-template schedules share a name. The dictionary is filled here and gains each
+            // schedule CreateSchedule makes.
             ExistingSchedules = new FilteredElementCollector(Doc)
                 .OfClass(typeof(ViewSchedule))
                 .Cast<ViewSchedule>()
@@ -177,6 +177,7 @@ namespace XLoader.RoomSchedules
                 schedule.Name = scheduleName;
                 transaction.Commit();
             }
+            ExistingSchedules.Add(scheduleName, schedule.Id);
 
             // Browser values come from the source schedule, not from the template, so schedules
             // made in one run sort into the same folder as the source.
@@ -468,6 +469,11 @@ namespace XLoader.RoomSchedules
                     transaction.Commit();
                 }
 
+                return false;
+            }
+
+            // With no image on the template sheet there is no place or size for the new image.
+            if (PlacementData.Image == null) {
                 return false;
             }
 

@@ -127,15 +127,11 @@ namespace XLoader.RoomSchedules
             CreateGeometry();
         }
 
-        /// <summary>
-        /// The offset argument is not passed on, so the box is used at its exact bounds; the same
-        /// holds for the Outline constructor.
-        /// </summary>
         public RVTRectangle(BoundingBoxXYZ box, double offset = 0)
         {
             XYZ min = box.Min;
             XYZ max = box.Max;
-            SetBounds(max.X, min.X, max.Y, min.Y);
+            SetBounds(max.X, min.X, max.Y, min.Y, offset);
             CreateGeometry();
         }
 
@@ -143,7 +139,7 @@ namespace XLoader.RoomSchedules
         {
             XYZ min = box.MinimumPoint;
             XYZ max = box.MaximumPoint;
-            SetBounds(max.X, min.X, max.Y, min.Y);
+            SetBounds(max.X, min.X, max.Y, min.Y, offset);
             CreateGeometry();
         }
 
