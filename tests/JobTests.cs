@@ -43,6 +43,10 @@ namespace Tests
             Assert.AreEqual(80, areaA.LookupParameter("BRA-e").AsDouble(), 1e-9);
             Assert.AreEqual(1220, doc.ProjectInformation.LookupParameter("BRA-s").AsDouble(), 1e-9);
             Assert.AreEqual(30, XLoader.Areas.AreaStorageEx.GetSettings(doc).ViewScheduleId);
+
+            // A second document in the same session, where the settings schema is registered.
+            output = Start(out doc, out _, Example("areas.txt"), "CmdAreaCalculation", "--ui", "click:btRun");
+            Assert.AreEqual(30, XLoader.Areas.AreaStorageEx.GetSettings(doc).ViewScheduleId, output);
         }
 
         [Test]

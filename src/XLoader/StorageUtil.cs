@@ -145,10 +145,8 @@ namespace XLoader
                 if (element == null)
                 {
                     element = DataStorage.Create(document);
-                    // When the schema is not registered, building it also writes a default
-                    // instance of dataType under the key; when it is already registered, the new
-                    // storage element is left without an entity and a later GetDataStorage will
-                    // not find it.
+                    // Building or looking up the schema also writes a default instance of
+                    // dataType under the key, so a later GetDataStorage finds this element.
                     CreateMapFieldSchema(schemaName, schemaGuid, key, element, dataType);
                 }
                 subTransaction.Commit();
@@ -675,8 +673,7 @@ namespace XLoader
         }
 
         /// <summary>
-        /// Requires the schema GUID to be unregistered; Finish on an existing GUID throws, and the
-        /// SubTransaction is rolled back.
+        /// A schema already registered in the session, by another document, is used as it is.
         /// </summary>
         private static Schema CreateMapFieldSchema(string schemaName, string schemaGuidString, ElementId key, Element element, Type defaultDataType)
         {
@@ -695,7 +692,7 @@ namespace XLoader
                         .AddMapField(_dataFieldName, typeof(ElementId), typeof(string))
                         .SetDocumentation("Generic data field");
                     schemaBuilder.SetSchemaName(schemaName);
-                    result = schemaBuilder.Finish();
+                    result = Schema.Lookup(new Guid(schemaGuidString)) ?? schemaBuilder.Finish();
 
                     Entity schemaEntity = new Entity(result);
                     // defaultDataType needs a public parameterless constructor, both for Activator
@@ -734,7 +731,7 @@ namespace XLoader
                         .AddMapField(_dataFieldName, typeof(string), typeof(string))
                         .SetDocumentation("Generic data field");
                     schemaBuilder.SetSchemaName(schemaName);
-                    result = schemaBuilder.Finish();
+                    result = Schema.Lookup(new Guid(schemaGuidString)) ?? schemaBuilder.Finish();
 
                     Entity schemaEntity = new Entity(result);
                     object obj = Activator.CreateInstance(defaultDataType);
@@ -771,7 +768,7 @@ namespace XLoader
                         .AddSimpleField(_dataFieldName, typeof(string))
                         .SetDocumentation("Generic data field");
                     schemaBuilder.SetSchemaName(schemaName);
-                    result = schemaBuilder.Finish();
+                    result = Schema.Lookup(new Guid(schemaGuidString)) ?? schemaBuilder.Finish();
 
                     Entity schemaEntity = new Entity(result);
                     object obj = Activator.CreateInstance(defaultDataType);

@@ -18,7 +18,8 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
         public IList<Field> ListFields() => fields;
         public bool ReadAccessGranted() => true;
         public bool WriteAccessGranted() => true;
-        internal static Schema Register(Schema s) { all[s.GUID] = s; return s; }
+        /// <summary>As in the host, a schema is registered once a session, whichever document it came with.</summary>
+        internal static Schema Register(Schema s) { if (all.ContainsKey(s.GUID)) throw new Exceptions.InvalidOperationException("A schema with this GUID already exists."); all[s.GUID] = s; return s; }
     }
 
     public class Field
