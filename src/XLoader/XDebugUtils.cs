@@ -252,7 +252,7 @@ namespace XLoader
             //Check if it already exist
             if (noteTypes.Where(t => t.Name == typeName).Count() == 1)
             {
-                return noteTypes.First();
+                return noteTypes.First(t => t.Name == typeName);
             }
 
             //If not - duplicate
@@ -279,7 +279,7 @@ namespace XLoader
             newNoteType.get_Parameter(BuiltInParameter.TEXT_SIZE ).Set(textSizeDouble);
 
             //Width factor for text. In "%" - number from 0.75 to 1.25
-            newNoteType.get_Parameter(BuiltInParameter.TEXT_WIDTH_SCALE ).Set(0);
+            newNoteType.get_Parameter(BuiltInParameter.TEXT_WIDTH_SCALE ).Set(1.0);
 
             //Visibility of a "Leader With Shoulder" display
             newNoteType.get_Parameter(BuiltInParameter.LEADER_SHOULDER_VISIBLE ).Set(1);
@@ -401,10 +401,9 @@ namespace XLoader
 
                 if (!string.IsNullOrEmpty(lineStyleName))
                 {
-                    // When a style name is given, the curve is first switched to "<Invisible
-                    // lines>". The named style is only created and applied if that style is not
-                    // offered for this curve.
-                    if (!SetLinestyle(model, "<Invisible lines>"))
+                    // When a style name is given, the curve takes that style if it is offered for
+                    // this curve; otherwise the named style is created and applied.
+                    if (!SetLinestyle(model, lineStyleName))
                         SetLineStyle(model, BuiltInCategory.OST_Lines, lineStyleName, color, lineWeight);
                 }
 
@@ -415,9 +414,8 @@ namespace XLoader
                 if (subtrx.HasStarted())
                     subtrx.Commit();
             }
-            // Arcs create a ModelArc, so this cast returns null for them even though the element
-            // exists and is recorded.
-            return model as ModelLine;
+            // Lines give a ModelLine and arcs a ModelArc.
+            return model;
         }
 
         /// <summary>
@@ -519,9 +517,10 @@ namespace XLoader
 
             var spline = NurbSpline.CreateCurve(points, weights) as NurbSpline;
             var pointon = spline.GetEndPoint(0);
-            // The plane normal is taken from the spline's derivative frame at its start, and the
-            // plane passes through the start point.
-            var normal = spline.ComputeDerivatives(0, true).BasisZ.Normalize();
+            // The plane normal is the cross product of the first and second derivatives at the
+            // spline's start, and the plane passes through the start point.
+            var derivatives = spline.ComputeDerivatives(0, true);
+            var normal = derivatives.BasisX.CrossProduct(derivatives.BasisY).Normalize();
 
             using (var trans = new Transaction(doc))
             {
@@ -811,7 +810,7 @@ namespace XLoader
                 famTemplate = templates.ElementAt(0);
                 return true;
             }
-            return false;
+            return true;
         }
 
         public static FamilyInstance CreatePolyline(Document doc, Curve line, bool useTransaction, string comments = "")
@@ -1181,7 +1180,7 @@ namespace XLoader
 
                 // Every solid is recorded under the given name. A failure inside the block
                 // propagates out before the commit.
-                using (ds = DirectShape.CreateElement(doc, new ElementId(bic)))
+                ds = DirectShape.CreateElement(doc, new ElementId(bic));
                 {
                     ds.SetShape(new GeometryObject[] { solid });
                     ds.get_Parameter(BuiltInParameter.ALL_MODEL_INSTANCE_COMMENTS).Set(commentValue);
@@ -1399,7 +1398,7 @@ namespace XLoader
         {
             string familyName = "debug_point_detail";
             List<FamilySymbol> symbols = new FilteredElementCollector(docProject)
-                .OfCategoryId(new ElementId(BuiltInCategory.OST_DetailComponents))
+                .OfCategoryId(new ElementId(BuiltInCategory.OST_GenericAnnotation))
                 .OfClass(typeof(FamilySymbol)).Cast<FamilySymbol>()
                 .Where(t => t.FamilyName == familyName).ToList();
 
@@ -1450,6 +1449,7 @@ namespace XLoader
                 if (views.Count() == 0)
                 {
                     subtrx.RollBack();
+                    docfamily.Close(false);
                     return null;
                 }
 
@@ -1481,6 +1481,8 @@ namespace XLoader
                 // Renaming makes the family findable by name on the next call.
                 fam.Name = familyName;
                 symb.Name = familyName;
+                if (!symb.IsActive)
+                    symb.Activate();
 
                 if (useTransaction)
                     subtrx.Commit();
@@ -1540,10 +1542,9 @@ namespace XLoader
                 var views = new FilteredElementCollector(docfamily).OfClass(typeof(SketchPlane)).Cast<SketchPlane>().Where(s => s.GetPlane().Normal.IsAlmostEqualTo(XYZ.BasisZ)).ToList();
                 if (views.Count == 0)
                 {
-                    // With useTransaction false the family transaction is still open on return.
-                    // The family document is not closed on this path.
-                    if (useTransaction)
-                        subtrx.RollBack();
+                    // The family transaction is rolled back and the family document closed.
+                    subtrx.RollBack();
+                    docfamily.Close(false);
                     return null;
                 }
 

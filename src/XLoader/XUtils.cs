@@ -199,7 +199,7 @@ BuiltInCategory.OST_Wire,
             text = text + "    <VendorId>XLoader</VendorId>" + Environment.NewLine;
             text = text + "\t<VendorDescription>XLoader</VendorDescription>" + Environment.NewLine;
             text = text + "  </AddIn>" + Environment.NewLine;
-            text += "<RevitAddIns>";
+            text += "</RevitAddIns>";
         }
         /// <summary>
         /// Builds a bound line centred on p that runs 1000·v to each side. For a unit v that is a
@@ -565,7 +565,8 @@ BuiltInCategory.OST_Wire,
             }
             try
             {
-                return SetElementIdParameter(ElementId.InvalidElementId, p, false);
+                // SetElementIdParameter refuses the invalid id, which is what clears the value.
+                return !p.IsReadOnly && p.Set(ElementId.InvalidElementId);
             }
             catch
             {
@@ -1587,6 +1588,7 @@ BuiltInCategory.OST_Wire,
                 visibleName = SplitOnFirstCapital(type.Name);
             }
             PushButtonData pushButtonData = new PushButtonData(Guid.NewGuid().ToString(), visibleName, type.Assembly.Location, type.FullName);
+            pushButtonData.ToolTip = tooltip;
             if (obj is System.Drawing.Bitmap)
             {
                 pushButtonData.LargeImage = GetImageSource(obj as System.Drawing.Bitmap);
@@ -1599,8 +1601,18 @@ BuiltInCategory.OST_Wire,
         }
         public static System.Windows.Media.Imaging.BitmapSource GetImageSource(System.Drawing.Bitmap image)
         {
-            return System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(image.GetHbitmap(), IntPtr.Zero, System.Windows.Int32Rect.Empty, System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+            IntPtr hBitmap = image.GetHbitmap();
+            try
+            {
+                return System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, System.Windows.Int32Rect.Empty, System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+            }
+            finally
+            {
+                DeleteObject(hBitmap);
+            }
         }
+        [System.Runtime.InteropServices.DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(IntPtr hObject);
         /// <summary>
         /// Splits before the first capital at index 3 or later, so short prefixes stay together.
         /// "MakeRoomTags" becomes "Make\nRoomTags". With no such capital, the second line is empty.
