@@ -102,9 +102,10 @@ namespace ZoneApp
                     FilteredElementCollector fec = null;
                     if (filterElement is ParameterFilterElement)
                     {
+                        // A filter of categories alone has no rules, so its categories stand in.
                         fec = new FilteredElementCollector(Doc).WhereElementIsNotElementType()
                             .WherePasses(exclusionFilter)
-                            .WherePasses(logicalFilter)
+                            .WherePasses((ElementFilter)logicalFilter ?? categoriesFilter)
                             .WherePasses(categoriesFilter);
                     }
                     else if (filterElement is ViewSchedule)
@@ -158,7 +159,7 @@ namespace ZoneApp
                                     .WhereElementIsNotElementType()
                                     .WherePasses(exclusionFilter)
                                     .WherePasses(categoriesFilter)
-                                    .WherePasses(logicalFilter)
+                                    .WherePasses((ElementFilter)logicalFilter ?? categoriesFilter)
                                     .WherePasses(orFilter).ToList();
                                 }
                                 else if (filterElement is ViewSchedule)

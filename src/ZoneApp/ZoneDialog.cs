@@ -164,7 +164,7 @@ namespace ZoneApp
                 return LevelUtil.FindAllLevels(doc).OrderBy(t => t.ProjectElevation).Cast<Element>().ToList();
             }
             return new FilteredElementCollector(doc).WhereElementIsNotElementType()
-                .WherePasses(new LogicalAndFilter(filter.GetElementFilter(), new ElementMulticategoryFilter(categories)))
+                .WherePasses(filter.GetElementFilter() is ElementFilter rules ? new LogicalAndFilter(rules, new ElementMulticategoryFilter(categories)) : (ElementFilter)new ElementMulticategoryFilter(categories))
                 .Where(t => !(t is SpatialElement s) || s.Area > 0).ToList();
         }
 

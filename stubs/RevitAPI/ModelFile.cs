@@ -119,7 +119,8 @@ namespace Autodesk.Revit.DB
                 case "ParameterFilterElement":
                     var pf = new ParameterFilterElement(doc);
                     pf.SetCategories(Get("categories").Split(',').Select(c => CategoryNamed(doc, c).Id).ToList());
-                    pf.SetElementFilter(new LogicalAndFilter(Get("filter", "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(f => f.Split(':'))
+                    // As in the host, a filter of categories alone has no element filter.
+                    if (Get("filter") is string rules) pf.SetElementFilter(new LogicalAndFilter(rules.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(f => f.Split(':'))
                         .Select(kv => (ElementFilter)new ElementParameterFilter(ParameterFilterRuleFactory.CreateEqualsRule(ParameterId(doc, kv[0]), kv[1]))).ToList()));
                     return pf;
                 case "SharedParameter": return NewSharedParameter(doc, Get("name"), Guid.Parse(Get("guid")), StorageType.String);

@@ -270,7 +270,8 @@ namespace XLoader.Zone
                 if (rli == null)
                 {
                     elNewFilter = new ElementMulticategoryFilter(categories);
-                    efinal = new LogicalAndFilter(pfilter, elNewFilter);
+                    // A filter of categories alone has no rules, so its categories are the filter.
+                    efinal = pfilter == null ? (ElementFilter)elNewFilter : new LogicalAndFilter(pfilter, elNewFilter);
                 }
                 else
                 {
