@@ -75,7 +75,9 @@ namespace Tests
             Assert.AreEqual("A", Zone(21), output);
             Assert.AreEqual("B", Zone(22));
             Assert.That(Zone(23), Is.Null.Or.Empty);
-            Assert.That(output, Does.Contain("2 element(s) in the element filter was updated"));
+            // Room C has no ZoneName: its chair gets no value, not zone B's.
+            Assert.That(Zone(24), Is.Null.Or.Empty);
+            Assert.That(output, Does.Contain("3 element(s) in the element filter was updated"));
         }
 
         [Test]
@@ -83,7 +85,7 @@ namespace Tests
         {
             string output = Start(out var doc, out _, Example("zones.txt"), "CmdZoneVisualizeUI", "--ui", "cbZones=Zone rooms;click:btCreate");
             var shapes = doc.Elements.OfType<DirectShape>().ToList();
-            Assert.AreEqual(2, shapes.Count, output);
+            Assert.AreEqual(3, shapes.Count, output);
             Assert.AreEqual(20, shapes[0].get_BoundingBox(null).Max.X - shapes[0].get_BoundingBox(null).Min.X, 0.01);
 
             output = Start(out doc, out _, Example("zones.txt"), "CmdZoneVisualizeUI", "--ui", "cbZones=Zone rooms;click:btCreate;click:btDelete");

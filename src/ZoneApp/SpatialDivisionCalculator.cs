@@ -199,11 +199,12 @@ namespace ZoneApp
                                             GetParameterValue(Doc, parameter, wsTable, out value);
                                             sp.Value = value;
                                         }
+                                        else { sp.Value = null; }
                                         // A pair is added for every source parameter, even when
                                         // the zone lacks it. This keeps pair index p aligned with
                                         // TargetParameters[p]. sp is the shared settings item, so
-                                        // its Value keeps whatever was last assigned when this
-                                        // zone has no such parameter.
+                                        // its Value is cleared when this zone has no such
+                                        // parameter, and the target is written empty.
                                         zoneData[i].ParameterPair.Add(new ParameterPair(sp, null));
                                     }
 
