@@ -69,15 +69,17 @@ namespace Tests
         public void ZonesWriteZoneValuesIntoElementsInsideAndResetTheRest()
         {
             string output = Start(out var doc, out var result, Example("zones.txt"), "CmdZoneUI",
-                "--ui", "cbZones=Zone rooms;cbElements=Furniture;cbSource=ZoneName;cbTarget=Zone;click:btRun");
+                "--ui", "cbZones=Zone rooms;cbElements=Furniture and walls;cbSource=ZoneName;cbTarget=Zone;click:btRun");
             Assert.AreEqual(Result.Succeeded, result, output);
             string Zone(long id) => doc.GetElement(new ElementId(id)).LookupParameter("Zone").AsString();
             Assert.AreEqual("A", Zone(21), output);
             Assert.AreEqual("B", Zone(22));
+            // The exterior wall is tested at its inside face, in room B, not at its centreline.
+            Assert.AreEqual("B", Zone(25));
             Assert.That(Zone(23), Is.Null.Or.Empty);
             // Room C has no ZoneName: its chair gets no value, not zone B's.
             Assert.That(Zone(24), Is.Null.Or.Empty);
-            Assert.That(output, Does.Contain("3 element(s) in the element filter was updated"));
+            Assert.That(output, Does.Contain("4 element(s) in the element filter was updated"));
         }
 
         [Test]

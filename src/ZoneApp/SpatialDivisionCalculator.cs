@@ -799,13 +799,13 @@ namespace ZoneApp
         {
             point = null;
 
-            if (wall.WallType.Function == WallFunction.Exterior)
+            if (wall.WallType.Function != WallFunction.Exterior)
             {
                 return false;
             }
             Curve curve = GetOffsetCurveAtInsideOfWall(wall);
             point = curve.Evaluate(0.5, true);
-            return false;
+            return true;
         }
         private Curve GetOffsetCurveAtInsideOfWall(Wall wall)
         {

@@ -70,7 +70,8 @@ namespace Autodesk.Revit.DB
             {
                 case "Level": return new Level(doc) { Elevation = Num("elevation"), Category = Category.GetCategory(doc, BuiltInCategory.OST_Levels) };
                 case "Floor": return new Floor(doc) { Category = Category.GetCategory(doc, BuiltInCategory.OST_Floors) };
-                case "Wall": return new Wall(doc) { Category = Category.GetCategory(doc, BuiltInCategory.OST_Walls) };
+                case "Wall": return new Wall(doc) { Category = Category.GetCategory(doc, BuiltInCategory.OST_Walls), Location = Get("line") is string wl ? new LocationCurve { Curve = Line.CreateBound(Points(wl)[0], Points(wl)[1]) } : null };
+                case "WallType": return new WallType(doc) { Function = (WallFunction)Enum.Parse(typeof(WallFunction), Get("function", "Interior")), Width = Num("width") };
                 case "Family": return new Family(doc);
                 case "FamilySymbol": return new FamilySymbol(doc) { Family = doc.GetElement(new ElementId(long.Parse(Get("family")))) as Family, FamilyName = Get("familyname", "") };
                 case "FamilyInstance": return new FamilyInstance(doc) { Location = Get("at") is string at ? new LocationPoint { Point = Points(at)[0] } : null };
