@@ -115,9 +115,10 @@ namespace ZoneApp
                             .WherePasses(categoriesFilter);
                     }
                     bool pickFirst = false;
-                    // Forces the collector to run once. fec must not be null past this point,
-                    // which holds only when the filter element is a parameter filter or a
-                    // schedule.
+                    // A filter id of a deleted element, or of one that is neither a parameter
+                    // filter nor a schedule, ends the run without a report.
+                    if (fec == null) { return; }
+                    // Forces the collector to run once.
                     int elCount = fec.Count();
 
                     using (Transaction t = new Transaction(Doc, "Calculate Zone Divisions"))
@@ -282,7 +283,7 @@ namespace ZoneApp
                     if (LeftOvers.Any()) { reportData.Add(LeftOvers.Count().ToString() + " element(s) in the element filter was not in any zone. Target parameter(s) was reset"); }
 
                     stopWatchtime.Stop();
-                    string timeInfo = stopWatchtime.Elapsed.Seconds.ToString() + " seconds to process";
+                    string timeInfo = ((int)stopWatchtime.Elapsed.TotalSeconds).ToString() + " seconds to process";
                     reportData.Add(timeInfo);
                 }
                 catch (Exception ex)

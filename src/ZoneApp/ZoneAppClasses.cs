@@ -803,8 +803,8 @@ namespace ZoneApp
 
         /// <summary>
         /// Copies the rule with a ParameterValueProvider for idInLink and keeps the original
-        /// evaluator and value; double rules also keep their epsilon. Other rule kinds add nothing
-        /// to rules, and the method returns true either way.
+        /// evaluator and value; double rules also keep their epsilon, and an inverse rule keeps
+        /// its copied inner rule. Other rule kinds add nothing to rules, and false is returned.
         /// </summary>
         private bool GetFilterRulesForLink(ElementId idInLink, FilterRule rule, out List<FilterRule> rules)
         {
@@ -833,8 +833,12 @@ namespace ZoneApp
                 rules.Add(new FilterElementIdRule(newProvider, intRule0.GetEvaluator(),
                     intRule0.RuleValue));
             }
+            else if (rule is FilterInverseRule inverseRule && GetFilterRulesForLink(idInLink, inverseRule.GetInnerRule(), out var innerRules))
+            {
+                rules.Add(new FilterInverseRule(innerRules[0]));
+            }
 
-            return true;
+            return rules.Count > 0;
         }
     }
 }

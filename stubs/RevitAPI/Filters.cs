@@ -154,6 +154,13 @@ namespace Autodesk.Revit.DB
         public FilterNumericRuleEvaluator GetEvaluator() => evaluator;
         internal override bool Passes(Parameter p) => evaluator.test(p.AsElementId().Value, RuleValue.Value, 0);
     }
+    public class FilterInverseRule : FilterRule
+    {
+        readonly FilterRule inner;
+        public FilterInverseRule(FilterRule inner) { this.inner = inner; provider = inner.provider; }
+        public FilterRule GetInnerRule() => inner;
+        internal override bool Passes(Parameter p) => !inner.Passes(p);
+    }
     public static class ParameterFilterRuleFactory
     {
         public static FilterRule CreateEqualsRule(ElementId id, string value) => new FilterStringRule(new ParameterValueProvider(id), new FilterStringEquals(), value);
