@@ -312,7 +312,7 @@ namespace Timeliner
                 currentDate = parsedDate;
                 revisionDate = parsedDate.ToString("dd.MM.yy");
                 week = GetWeekNumber(parsedDate);
-                currentYear = System.Globalization.CultureInfo.CurrentCulture.Calendar.GetYear(parsedDate.AddDays(3 - ((int)parsedDate.DayOfWeek + 6) % 7));
+                currentYear = System.Globalization.CultureInfo.CurrentCulture.Calendar.GetYear(WeekThursday(parsedDate));
                 day = System.Globalization.CultureInfo.CurrentCulture.Calendar.GetDayOfWeek(parsedDate).ToString();
             }
 
@@ -361,8 +361,11 @@ namespace Timeliner
         {
             // The ISO 8601 week and its year are those of the week's Thursday, which FirstFourDayWeek
             // with Monday as the first day numbers right, e.g. 2021-01-01 is "2020 Week 53".
-            return System.Globalization.CultureInfo.CurrentCulture.Calendar.GetWeekOfYear(date.AddDays(3 - ((int)date.DayOfWeek + 6) % 7), System.Globalization.CalendarWeekRule.FirstFourDayWeek, DayOfWeek.Monday);
+            return System.Globalization.CultureInfo.CurrentCulture.Calendar.GetWeekOfYear(WeekThursday(date), System.Globalization.CalendarWeekRule.FirstFourDayWeek, DayOfWeek.Monday);
         }
+
+        /// <summary>The Thursday of the Monday-to-Sunday week that holds date.</summary>
+        private static DateTime WeekThursday(DateTime date) => date.AddDays(3 - ((int)date.DayOfWeek + 6) % 7);
 
         private Dictionary<ElementId, RevisionData> GetAllRevisions()
         {

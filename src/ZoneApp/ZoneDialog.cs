@@ -163,9 +163,10 @@ namespace ZoneApp
             {
                 return LevelUtil.FindAllLevels(doc).OrderBy(t => t.ProjectElevation).Cast<Element>().ToList();
             }
-            return new FilteredElementCollector(doc).WhereElementIsNotElementType()
-                .WherePasses(filter.GetElementFilter() is ElementFilter rules ? new LogicalAndFilter(rules, new ElementMulticategoryFilter(categories)) : (ElementFilter)new ElementMulticategoryFilter(categories))
-                .Where(t => !(t is SpatialElement s) || s.Area > 0).ToList();
+            var zones = new FilteredElementCollector(doc).WhereElementIsNotElementType().WherePasses(new ElementMulticategoryFilter(categories));
+            // A filter of categories alone has no rules.
+            if (filter.GetElementFilter() is ElementFilter rules) zones.WherePasses(rules);
+            return zones.Where(t => !(t is SpatialElement s) || s.Area > 0).ToList();
         }
 
         private void Run()
