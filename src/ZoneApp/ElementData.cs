@@ -21,9 +21,9 @@ namespace ZoneApp
         /// <summary>
         /// Stores both values as given, with no null check.
         /// </summary>
-        public ElementData(Element elmement, XYZ point)
+        public ElementData(Element element, XYZ point)
         {
-            Element = elmement;
+            Element = element;
             Point = point;
         }
     }

@@ -47,12 +47,12 @@ namespace ZoneApp
                     ElementMulticategoryFilter categoriesFilter = null;
                     ElementLogicalFilter logicalFilter = null;
                     Element filterElement = Doc.GetElement(new ElementId(ZoneSettings.ElementFilter));
-                    ParameterFilterElement pf_element = filterElement as ParameterFilterElement;
+                    ParameterFilterElement parameterFilterElement = filterElement as ParameterFilterElement;
 
-                    if (pf_element != null)
+                    if (parameterFilterElement != null)
                     {
-                        logicalFilter = pf_element.GetElementFilter() as ElementLogicalFilter;
-                        categoriesFilter = new ElementMulticategoryFilter(pf_element.GetCategories());
+                        logicalFilter = parameterFilterElement.GetElementFilter() as ElementLogicalFilter;
+                        categoriesFilter = new ElementMulticategoryFilter(parameterFilterElement.GetCategories());
                     }
                     else
                     {
@@ -74,10 +74,9 @@ namespace ZoneApp
                         }
                     }
 
-                    Stopwatch stopWatchtime = new Stopwatch();
-                    stopWatchtime.Start();
+                    Stopwatch stopwatch = new Stopwatch();
+                    stopwatch.Start();
 
-                    List<Level> levels = new List<Level>();
                     List<ZoneData> zoneData = GetZoneData(Doc, progress, ZoneSettings, zones, transform, createViews, reportData);
                     // Geometry failures can report the same zone more than once, so duplicates are
                     // removed.
@@ -98,7 +97,7 @@ namespace ZoneApp
 
                     List<ElementId> validElements = new List<ElementId>();
 
-                    List<ZoneData> calculated_ZoneData = new List<ZoneData>();
+                    List<ZoneData> calculatedZoneData = new List<ZoneData>();
                     FilteredElementCollector fec = null;
                     if (filterElement is ParameterFilterElement)
                     {
@@ -151,7 +150,7 @@ namespace ZoneApp
 
                             List<Element> selection = new List<Element>();
 
-                            if (GetPckFirstSelection(m_app.ActiveUIDocument, orFilter, exclusionFilter, out selection)) { pickFirst = true; }
+                            if (GetPickFirstSelection(m_app.ActiveUIDocument, orFilter, exclusionFilter, out selection)) { pickFirst = true; }
                             else
                             {
                                 if (filterElement is ParameterFilterElement)
@@ -232,7 +231,7 @@ namespace ZoneApp
                                             SetParameters(zoneData, i, el);
                                         }
                                     }
-                                    calculated_ZoneData.Add(zoneData[i]);
+                                    calculatedZoneData.Add(zoneData[i]);
                                     // The exclusion filter is rebuilt after every zone that got
                                     // elements, so an element already written by one zone is
                                     // skipped by all later zones. The first zone in list order
@@ -278,12 +277,12 @@ namespace ZoneApp
 
                     // Except yields distinct ids, so this counts each updated element once. Zone
                     // elements themselves are left out.
-                    IEnumerable<ElementId> affectedIds = zoneData.SelectMany(t => t.ElementIdsInside).Except(idsToExclude.Select(t => t));
+                    IEnumerable<ElementId> affectedIds = zoneData.SelectMany(t => t.ElementIdsInside).Except(idsToExclude);
                     reportData.Add(affectedIds.Count().ToString() + " element(s) in the element filter was updated");
                     if (LeftOvers.Any()) { reportData.Add(LeftOvers.Count().ToString() + " element(s) in the element filter was not in any zone. Target parameter(s) was reset"); }
 
-                    stopWatchtime.Stop();
-                    string timeInfo = ((int)stopWatchtime.Elapsed.TotalSeconds).ToString() + " seconds to process";
+                    stopwatch.Stop();
+                    string timeInfo = ((int)stopwatch.Elapsed.TotalSeconds).ToString() + " seconds to process";
                     reportData.Add(timeInfo);
                 }
                 catch (Exception ex)
@@ -429,13 +428,13 @@ namespace ZoneApp
                 ParameterElement pe = element.Document.GetElement(new ElementId(parameterKey)) as ParameterElement;
                 if (pe != null) { parameter = element.get_Parameter(pe.GetDefinition()); }
             }
-            return parameter == null ? false : true;
+            return parameter != null;
         }
         /// <summary>
         /// Builds the plan loop, height and boxes for each zone. A zone whose geometry fails is
         /// only reported, but a height failure empties the whole result.
         /// </summary>
-        private List<ZoneData> GetZoneData(Document doc, ProgressDialog progress, ZoneStorageEx zone_settings, IList<Element> zones, Transform transform, bool createViews, List<string> reportData)
+        private List<ZoneData> GetZoneData(Document doc, ProgressDialog progress, ZoneStorageEx zoneSettings, IList<Element> zones, Transform transform, bool createViews, List<string> reportData)
         {
             List<ZoneData> zoneData = new List<ZoneData>();
 
@@ -451,14 +450,14 @@ namespace ZoneApp
             View3D view = null;
             if (levelBased)
             {
-                if (zone_settings.SpatialHeight == ZoneHeight.ActualHeight)
+                if (zoneSettings.SpatialHeight == ZoneHeight.ActualHeight)
                 {
                     TaskDialog.Show("Zone Height", ZoneHeight.ActualHeight.ToString() + "\" is not valid for Levels. Use  \"" + ZoneHeight.NextBuildingStorey.ToString() + "\" or a parameter on Levels called \"ZoneHeight\"");
                     return zoneData;
                 }
                 // Levels are sorted by elevation, and this sorted list is what the next-storey
                 // lookup receives.
-                levels = zones.Select(t => t).Cast<Level>().OrderBy(t => t.ProjectElevation).ToList();
+                levels = zones.Cast<Level>().OrderBy(t => t.ProjectElevation).ToList();
 
                 View3D v3d;
                 if (!GetValid3DView(doc, levels, out v3d))
@@ -505,8 +504,8 @@ namespace ZoneApp
                 CurveLoop cl = null;
                 try
                 {
-                    bool nonLocCreated = XUtils.GetCurveLoop(view, zones[i], opt, out cl);
-                    if (!nonLocCreated)
+                    bool curveLoopCreated = XUtils.GetCurveLoop(view, zones[i], opt, out cl);
+                    if (!curveLoopCreated)
                     {
                         reportData.Add("Could not create zone geometry: " + zones[i].Id);
                         continue;
@@ -533,18 +532,18 @@ namespace ZoneApp
 
                 double height = 0.0;
                 // Get slab height
-                if (zone_settings.SpatialHeight == ZoneHeight.ZoneHeightParameter)
+                if (zoneSettings.SpatialHeight == ZoneHeight.ZoneHeightParameter)
                 {
                     // A missing or invalid ZoneHeight on any zone likewise discards all zones.
                     if (!GetZoneHeight(zones[i], out height)) { TaskDialog.Show("Zone height", "Could not find length parameter \"ZoneHeight\""); return new List<ZoneData>(); }
                 }
-                else if (zone_settings.SpatialHeight == ZoneHeight.ActualHeight)
+                else if (zoneSettings.SpatialHeight == ZoneHeight.ActualHeight)
                 {
                     BoundingBoxXYZ bb = zones[i].get_BoundingBox(null);
                     if (bb != null) { height = bb.Max.Z - bb.Min.Z; }
                     else { TaskDialog.Show("Zone height", "Zone has no BoundingBox/Height"); return new List<ZoneData>(); }
                 }
-                else if (zone_settings.SpatialHeight == ZoneHeight.NextBuildingStorey)
+                else if (zoneSettings.SpatialHeight == ZoneHeight.NextBuildingStorey)
                 {
                     XYZ levelZ = cl.Center();
                     // The height runs from the loop's centre Z to the next storey. For example, a
@@ -624,7 +623,7 @@ namespace ZoneApp
             {
                 height = p.AsDouble();
             }
-            return height > 0.0 ? true : false;
+            return height > 0.0;
         }
         private bool IsSpatialCategory(ElementId idCategory)
         {
@@ -632,13 +631,12 @@ namespace ZoneApp
                 idCategory == new ElementId(BuiltInCategory.OST_Rooms) ||
                 idCategory == new ElementId(BuiltInCategory.OST_Areas));
         }
-        private bool GetPckFirstSelection(UIDocument uidoc, LogicalOrFilter orFilter, ExclusionFilter exclusionFilter, out List<Element> pickFirst)
+        private bool GetPickFirstSelection(UIDocument uidoc, LogicalOrFilter orFilter, ExclusionFilter exclusionFilter, out List<Element> pickFirst)
         {
             pickFirst = new List<Element>();
             ICollection<ElementId> ids = uidoc.Selection.GetElementIds();
             if (ids.Count == 0) { return false; }
 
-            pickFirst = new List<Element>();
             // The pick-first selection is limited to XUtils.ValidCategories and the zone box. It
             // does not pass through the element filter, so selected elements outside that filter
             // can still be written.
@@ -831,16 +829,16 @@ namespace ZoneApp
         {
             // The caller passes only non-empty lists. A single solid is returned as is.
             if (solidsToMerge.Count == 1) { return solidsToMerge[0]; }
-            Solid example = BooleanOperation_Union(solidsToMerge[0], solidsToMerge[1]);
+            Solid union = BooleanOperation_Union(solidsToMerge[0], solidsToMerge[1]);
             if (solidsToMerge.Count > 2)
             {
                 for (int i = 2; i < solidsToMerge.Count; i++)
                 {
                     // Each further solid is merged into the first union result in place.
-                    BooleanOperation_Union(ref example, solidsToMerge[i]);
+                    BooleanOperation_Union(ref union, solidsToMerge[i]);
                 }
             }
-            return example;
+            return union;
         }
         private Solid BooleanOperation_Union(Solid solid1, Solid solid2) => BooleanOperationsUtils.ExecuteBooleanOperation(solid1, solid2, BooleanOperationsType.Union);
         private void BooleanOperation_Union(ref Solid solid1, Solid solid2) => BooleanOperationsUtils.ExecuteBooleanOperationModifyingOriginalSolid(solid1, solid2, BooleanOperationsType.Union);

@@ -140,14 +140,14 @@ namespace ZoneApp
             // The bounding box is requested for the active graphical view of the element's own
             // document, so the result follows whichever view is active.
             var uiDoc = new UIDocument(element.Document);
-            var bb2 = element.get_BoundingBox(uiDoc.ActiveGraphicalView);
-            bb2 = BoundingBoxUtil.BoundingBoxInModelCoordinate(bb2);
-            if (bb2 == null)
+            var boundingBox = element.get_BoundingBox(uiDoc.ActiveGraphicalView);
+            boundingBox = BoundingBoxUtil.BoundingBoxInModelCoordinate(boundingBox);
+            if (boundingBox == null)
             {
                 return false;
             }
 
-            var min = bb2.Min;
+            var min = boundingBox.Min;
             // Only the Z of the box minimum counts, and X and Y are zero, so distances in
             // GetLevelByName are purely vertical. Example: a box from 11 to 14 feet with levels at
             // 0, 10 and 20 picks the level at 10.
@@ -171,7 +171,7 @@ namespace ZoneApp
             {
                 // The given list is walked in the order the caller supplied, so it has to run from
                 // lowest to highest for the first hit to be the next storey.
-                sortedLevels = levels.Select(t => t).Cast<Level>().ToList();
+                sortedLevels = levels.ToList();
             }
             else
             {
@@ -192,11 +192,11 @@ namespace ZoneApp
                 var areEqual = XUtils.IsEqual(currentElevation, value);
                 if (!areEqual)
                 {
-                    // deltaMeters is in internal units; the tolerance below is one metre converted
-                    // to those units, so the gap must exceed one metre.
-                    var deltaMeters = currentElevation - value;
+                    // delta is in internal units; the tolerance below is one metre converted to
+                    // those units, so the gap must exceed one metre.
+                    var delta = currentElevation - value;
                     var tolerance = UnitUtils.ConvertToInternalUnits(1.0, UnitTypeId.Meters);
-                    if (deltaMeters > tolerance)
+                    if (delta > tolerance)
                     {
                         return currentElevation;
                     }
@@ -206,7 +206,7 @@ namespace ZoneApp
             // the same way, plus 100 internal units is returned. Last needs sortedLevels to hold
             // at least one level.
             var lastElevation = sortedLevels.Last().ProjectElevation;
-            lastElevation = transform.IsIdentity ? new XYZ(0.0, 0.0, lastElevation).Z :
+            lastElevation = transform.IsIdentity ? lastElevation :
                     transform.OfPoint(new XYZ(0.0, 0.0, lastElevation)).Z;
             return lastElevation + 100.0;
         }
@@ -220,8 +220,8 @@ namespace ZoneApp
             ElementFilter f = new ElementClassFilter(typeof(Level));
             FilteredElementCollector c = new
                 FilteredElementCollector(document);
-            var levels = c.WherePasses(f).ToList().Cast<Level>()
-                .ToList().Where(t => IsBuildingStory(t))
+            var levels = c.WherePasses(f).Cast<Level>()
+                .Where(t => IsBuildingStory(t))
                 .ToList();
 
             LevelElevationComparer levelElevationComparer = new LevelElevationComparer();
@@ -252,7 +252,7 @@ namespace ZoneApp
                 return true;
             }
 
-            return ((param.AsInteger() != 0));
+            return param.AsInteger() != 0;
 
         }
 
@@ -578,11 +578,11 @@ namespace ZoneApp
             {
                 IList<ElementFilter> elemFilters = logicalFilter.GetFilters();
                 var newFilters = new List<ElementFilter>();
-                for (int i = 0; i < elemFilters.Count(); i++)
+                for (int i = 0; i < elemFilters.Count; i++)
                 {
-                    if (elemFilters[i] is ElementParameterFilter parameterFilter0)
+                    if (elemFilters[i] is ElementParameterFilter parameterFilter)
                     {
-                        if (!PopulateRules(HostDoc, parameterFilter0, out var newRules))
+                        if (!PopulateRules(HostDoc, parameterFilter, out var newRules))
                         {
                             return false;
                         }
@@ -595,19 +595,19 @@ namespace ZoneApp
 
                     // Child filters that are neither parameter nor logical filters are not added
                     // to newFilters.
-                    if (elemFilters[i] is ElementLogicalFilter logicalFilter0)
+                    if (elemFilters[i] is ElementLogicalFilter childLogicalFilter)
                     {
-                        if (!PopulateFilters(HostDoc, logicalFilter0, out var filters))
+                        if (!PopulateFilters(HostDoc, childLogicalFilter, out var filters))
                         {
                             return false;
                         }
 
-                        if (logicalFilter0 is LogicalAndFilter logicalAndFilter)
+                        if (childLogicalFilter is LogicalAndFilter)
                         {
                             var andFilter = new LogicalAndFilter(filters);
                             newFilters.Add(andFilter);
                         }
-                        else if (logicalFilter0 is LogicalOrFilter logicalOrFilter)
+                        else if (childLogicalFilter is LogicalOrFilter)
                         {
                             var orFilter = new LogicalOrFilter(filters);
                             newFilters.Add(orFilter);
@@ -622,11 +622,11 @@ namespace ZoneApp
                 }
 
                 // The rebuilt children keep the combining logic of the original top-level filter.
-                if (elementFilter is LogicalAndFilter andFilter0)
+                if (elementFilter is LogicalAndFilter)
                 {
                     elemLogFilter = new LogicalAndFilter(newFilters);
                 }
-                else if (logicalFilter is LogicalOrFilter orFilter0)
+                else if (logicalFilter is LogicalOrFilter)
                 {
                     elemLogFilter = new LogicalOrFilter(newFilters);
                 }
@@ -649,11 +649,11 @@ namespace ZoneApp
             {
                 IList<ElementFilter> elemFilters = logicalFilter.GetFilters();
                 var newFilters = new List<ElementFilter>();
-                for (int i = 0; i < elemFilters.Count(); i++)
+                for (int i = 0; i < elemFilters.Count; i++)
                 {
-                    if (elemFilters[i] is ElementParameterFilter parameterFilter0)
+                    if (elemFilters[i] is ElementParameterFilter parameterFilter)
                     {
-                        if (!PopulateRules(HostDoc, parameterFilter0, out var newRules))
+                        if (!PopulateRules(HostDoc, parameterFilter, out var newRules))
                         {
                             return false;
                         }
@@ -662,19 +662,19 @@ namespace ZoneApp
                         continue;
                     }
 
-                    if (elemFilters[i] is ElementLogicalFilter logicalFilter0)
+                    if (elemFilters[i] is ElementLogicalFilter childLogicalFilter)
                     {
-                        if (!PopulateFilters(HostDoc, logicalFilter0, out var filters))
+                        if (!PopulateFilters(HostDoc, childLogicalFilter, out var filters))
                         {
                             return false;
                         }
 
-                        if (logicalFilter0 is LogicalAndFilter logicalAndFilter)
+                        if (childLogicalFilter is LogicalAndFilter)
                         {
                             var andFilter = new LogicalAndFilter(filters);
                             newFilters.Add(andFilter);
                         }
-                        else if (logicalFilter0 is LogicalOrFilter logicalOrFilter)
+                        else if (childLogicalFilter is LogicalOrFilter)
                         {
                             var orFilter = new LogicalOrFilter(filters);
                             newFilters.Add(orFilter);
@@ -686,11 +686,11 @@ namespace ZoneApp
                     }
                 }
 
-                if (elementFilter is LogicalAndFilter andFilter0)
+                if (elementFilter is LogicalAndFilter)
                 {
                     elemLogFilter = new LogicalAndFilter(newFilters);
                 }
-                else if (logicalFilter is LogicalOrFilter orFilter0)
+                else if (logicalFilter is LogicalOrFilter)
                 {
                     elemLogFilter = new LogicalOrFilter(newFilters);
                 }
@@ -711,11 +711,11 @@ namespace ZoneApp
             elementFilters = new List<ElementFilter>();
 
             IList<ElementFilter> elemFilters = logicalFilter.GetFilters();
-            for (int i = 0; i < elemFilters.Count(); i++)
+            for (int i = 0; i < elemFilters.Count; i++)
             {
-                if (elemFilters[i] is ElementParameterFilter parameterFilter0)
+                if (elemFilters[i] is ElementParameterFilter parameterFilter)
                 {
-                    if (!PopulateRules(hostDoc, parameterFilter0, out var newRules))
+                    if (!PopulateRules(hostDoc, parameterFilter, out var newRules))
                     {
                         return false;
                     }
@@ -724,20 +724,20 @@ namespace ZoneApp
                     continue;
                 }
 
-                if (elemFilters[i] is ElementLogicalFilter logicalFilter0)
+                if (elemFilters[i] is ElementLogicalFilter childLogicalFilter)
                 {
-                    if (!PopulateFilters(hostDoc, logicalFilter0, out var filters))
+                    if (!PopulateFilters(hostDoc, childLogicalFilter, out var filters))
                     {
                         return false;
                     }
-                    if (logicalFilter0 is LogicalAndFilter logicalAndFilter)
+                    if (childLogicalFilter is LogicalAndFilter)
                     {
                         var andFilter = new LogicalAndFilter(filters);
                         elementFilters.Add(andFilter);
                         continue;
                     }
 
-                    if (logicalFilter0 is LogicalOrFilter logicalOrFilter)
+                    if (childLogicalFilter is LogicalOrFilter)
                     {
                         var orFilter = new LogicalOrFilter(filters);
                         elementFilters.Add(orFilter);
@@ -827,11 +827,11 @@ namespace ZoneApp
                 rules.Add(new FilterIntegerRule(newProvider, intRule.GetEvaluator(),
                     intRule.RuleValue));
             }
-            else if (rule is FilterElementIdRule intRule0)
+            else if (rule is FilterElementIdRule idRule)
             {
                 var newProvider = new ParameterValueProvider(idInLink);
-                rules.Add(new FilterElementIdRule(newProvider, intRule0.GetEvaluator(),
-                    intRule0.RuleValue));
+                rules.Add(new FilterElementIdRule(newProvider, idRule.GetEvaluator(),
+                    idRule.RuleValue));
             }
             else if (rule is FilterInverseRule inverseRule && GetFilterRulesForLink(idInLink, inverseRule.GetInnerRule(), out var innerRules))
             {
