@@ -112,10 +112,6 @@ namespace Timeliner
 
             public TreeNodeItem(string value, object dataObject)
             {
-                if (dataObject != null)
-                {
-                    NodeObject = dataObject;
-                }
                 Text = value;
                 Name = value;
                 Tag = dataObject;
@@ -170,13 +166,10 @@ namespace Timeliner
                 }
             }
 
-                RevCache = list;
-
-                
             // Sorting by year, then week, then date and sheet number keeps one calendar
             // week's rows together. A revision whose date could not be parsed has week -1 and the
             // current year, so it sorts ahead of every parsed week of this year.
-            RevCache = new SortableBindingList<RevisionCache>(RevCache.OrderBy(t => t.RevisionYear).ThenBy(t => t.RevisionWeek).ThenBy(t => t.DateTime).ThenBy(t => t.SheetNumber).ToList());
+            RevCache = new SortableBindingList<RevisionCache>(list.OrderBy(t => t.RevisionYear).ThenBy(t => t.RevisionWeek).ThenBy(t => t.DateTime).ThenBy(t => t.SheetNumber).ToList());
 
         }
 
@@ -237,19 +230,14 @@ namespace Timeliner
 
                 TreeNode newParentNode = new TreeNodeItem(parents.ElementAt(i).Key, groupRegion);
 
-                TreeNode[] regionNodes;
-
-                TreeNode[] groupParent = groupRegion.GroupBy(t => t.RevisionDate).Select(t => t.First()).Select(t => new TreeNodeItem(t.RevisionDay +" (" + t.DateTime.ToString("dd.MM") + ") "+ t.Description, t)).ToArray();
-
-                regionNodes = groupParent;
+                TreeNode[] regionNodes = groupRegion.GroupBy(t => t.RevisionDate).Select(t => t.First()).Select(t => new TreeNodeItem(t.RevisionDay +" (" + t.DateTime.ToString("dd.MM") + ") "+ t.Description, t)).ToArray();
 
                 for (int r = 0; r < regionNodes.Length; r++)
                 {
                     TreeNode currentDate = regionNodes[r];
 
-                    var groupSheets = parentData.Where(t => t.RevisionDate == ((RevisionCache)currentDate.Tag).RevisionDate).
+                    var sheetNodes = parentData.Where(t => t.RevisionDate == ((RevisionCache)currentDate.Tag).RevisionDate).
                         GroupBy(t => t.SheetName).Select(t => t.First()).Select(t => new TreeNodeItem(t.SheetName, t)).ToArray();
-                    var sheetNodes = groupSheets;
 
                     for (int s = 0; s < sheetNodes.Length; s++)
                     {
@@ -546,8 +534,6 @@ namespace Timeliner
 
         public void AddHeaders()
         {
-            int colCount = dataGridView1.Columns.Count;
-
             // This writes combo cells into the first three columns of row 0, one for each pairs
             // entry in order. It needs at least three columns and one row.
             for (int i = 0; i < 3; i++)
@@ -585,8 +571,6 @@ namespace Timeliner
         private void dataGridView1_CellValidated(object sender, DataGridViewCellEventArgs e)
         {
             if (m_updatingStarted) return;
-
-            int columnIndex = e.ColumnIndex;
         }
 
 
@@ -616,8 +600,6 @@ namespace Timeliner
             DataGridView dgv = sender as DataGridView;
 
             if (e.ColumnIndex < 0 || dgv.Columns[e.ColumnIndex].ReadOnly == true) return;
-
-            var cnt = dgv.SelectedRows.Count;
         }
 
         #endregion
