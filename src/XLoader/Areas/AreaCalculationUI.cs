@@ -28,7 +28,7 @@ namespace XLoader.Areas
             MinimumSize = Size;
         }
 
-        internal IEnumerable<ScheduleItem> GetAreaschedules()
+        internal IEnumerable<ScheduleItem> GetAreaSchedules()
         {
             // The query is lazy and runs only when the caller enumerates it.
             return new FilteredElementCollector(Doc)
@@ -81,14 +81,14 @@ namespace XLoader.Areas
         {
             Settings = AreaStorageEx.GetSettings(Doc);
 
-            var lstScheduleitems = GetAreaschedules().ToList();
+            var scheduleItems = GetAreaSchedules().ToList();
 
             // With no area schedules, a "<None>" item with id -1 makes sure SelectedItem is never
             // null for Run and FormClosing.
-            if (!lstScheduleitems.Any())
-                lstScheduleitems.Insert(0, new ScheduleItem("<None>", -1));
+            if (!scheduleItems.Any())
+                scheduleItems.Insert(0, new ScheduleItem("<None>", -1));
 
-            cmbAreaSchedules.DataSource = lstScheduleitems;
+            cmbAreaSchedules.DataSource = scheduleItems;
             SetIndex(cmbAreaSchedules, Settings.ViewScheduleId);
 
             chkFilled.Checked = Settings.UseFilledRegions;

@@ -49,11 +49,11 @@ namespace XLoader.Areas
             BTABygning.BindingCategoryIds = new List<long>() { (long)BuiltInCategory.OST_ProjectInformation };
             BTABoligdel.BindingCategoryIds = new List<long>() { (long)BuiltInCategory.OST_ProjectInformation };
 
-            List<SharedProperty> ListOfParams = new List<SharedProperty>() { BRA_E, BRA_B, BRA_I, BRA_S, ZoneName, ZoneCategory, CommonAreas, OpenArea, BTABygning, BTABoligdel };
+            List<SharedProperty> listOfParams = new List<SharedProperty>() { BRA_E, BRA_B, BRA_I, BRA_S, ZoneName, ZoneCategory, CommonAreas, OpenArea, BTABygning, BTABoligdel };
             var psu = new SharedParameterUtils();
             // A fresh Guid suffix gives each setup run a distinct name, so repeated runs never
             // reuse the name of an earlier one.
-            psu.CreateParameterSetup(doc, ListOfParams, "AreaCalcuation_" + Guid.NewGuid().ToString());
+            psu.CreateParameterSetup(doc, listOfParams, "AreaCalcuation_" + Guid.NewGuid().ToString());
 
         }
 

@@ -153,9 +153,9 @@ namespace XLoader.Areas
 
                     var roomsInZone = GetRoomsInZone(rooms, area);
                     if (roomsInZone.Count == 0) { continue; }
-                    var area_BRA_b = GetRoomsFiltered(roomsInZone, "BRA-b");
+                    var rooms_BRA_b = GetRoomsFiltered(roomsInZone, "BRA-b");
 
-                    double roomArea = area_BRA_b.Select(t => t.Area).Sum();
+                    double roomArea = rooms_BRA_b.Select(t => t.Area).Sum();
                     var frs = GetRegionsInZone(regions, area);
                     // This counts zones, not regions. One zone with such regions adds 1, however
                     // many regions it has.
@@ -169,22 +169,22 @@ namespace XLoader.Areas
                     double roomAreaBRA_e = GetRoomsFiltered(roomsInZone, "BRA-e").Select(t => t.Area).Sum();
                     double roomAreaOpenArea = GetRoomsFiltered(roomsInZone, "Åpent areal").Select(t => t.Area).Sum();
 
-                    var area_BRA_e = area.get_Parameter(AreaParameterUtil.GuidBRAe);
+                    var param_BRA_e = area.get_Parameter(AreaParameterUtil.GuidBRAe);
                     var param_BRA_b = area.get_Parameter(AreaParameterUtil.GuidBRAb);
-                    var area_OpenArea = area.get_Parameter(AreaParameterUtil.GuidOpenArea);
+                    var param_OpenArea = area.get_Parameter(AreaParameterUtil.GuidOpenArea);
 
-                    SetDoubleParameter(roomAreaBRA_e, area_BRA_e);
+                    SetDoubleParameter(roomAreaBRA_e, param_BRA_e);
                     SetDoubleParameter(roomAreaBRA_b, param_BRA_b);
-                    SetDoubleParameter(roomAreaOpenArea, area_OpenArea);
+                    SetDoubleParameter(roomAreaOpenArea, param_OpenArea);
 
                     // Only regions and BRA-b rooms that matched a named zone feed the per-level
                     // BRA-b totals below.
                     outElements.AddRange(frs);
-                    outElements.AddRange(area_BRA_b);
+                    outElements.AddRange(rooms_BRA_b);
                 }
 
                 string levelFailNames = string.Empty;
-                var dict = new List<AreaContainer>();
+                var containers = new List<AreaContainer>();
                 // Elements whose level cannot be resolved are listed by id and left out of the
                 // level sums.
                 foreach (var e in outElements)
@@ -192,7 +192,7 @@ namespace XLoader.Areas
                     var container = new AreaContainer();
                     if (container.Create(e))
                     {
-                        dict.Add(container);
+                        containers.Add(container);
                         continue;
                     }
 
@@ -208,10 +208,10 @@ namespace XLoader.Areas
                 // Grouping is by level name, not id, because rooms from linked documents carry
                 // level ids from their own document. A name with no matching host level is
                 // reported as a mismatch.
-                var filtered = dict.GroupBy(t => t.Level.Name);
-                List<ElementId> level_BRA_b_handled = new List<ElementId>();
+                var elementsByLevel = containers.GroupBy(t => t.Level.Name);
+                List<ElementId> levelsHandled = new List<ElementId>();
                 double totalLevelArea_BRA_b = 0;
-                foreach (var group in filtered)
+                foreach (var group in elementsByLevel)
                 {
                     double areaByLevel = group.Sum(t => t.Area);
                     // Only host levels marked as building storeys are candidates, so rooms on
@@ -223,13 +223,13 @@ namespace XLoader.Areas
                         {
                             paramsMissing.Add(msg);
                             // Counted as handled, so the reset below leaves it alone as well.
-                            level_BRA_b_handled.Add(levelCheck.Id);
+                            levelsHandled.Add(levelCheck.Id);
                             continue;
                         }
                         SetDoubleParameter(areaByLevel, levelCheck.get_Parameter(AreaParameterUtil.GuidBRAb));
                         // This is the BRA-b share of the project BRA-s total.
                         totalLevelArea_BRA_b += areaByLevel;
-                        level_BRA_b_handled.Add(levelCheck.Id);
+                        levelsHandled.Add(levelCheck.Id);
                     }
                     else
                     { levelNamesMissing.Add(group.Key); }
@@ -237,19 +237,19 @@ namespace XLoader.Areas
 
                 // Every storey level that got no value is set to 0, so sums from an earlier run do
                 // not linger.
-                foreach (var id in levels.Select(t => t.Id).Except(level_BRA_b_handled))
+                foreach (var id in levels.Select(t => t.Id).Except(levelsHandled))
                 {
                     var levelCheck = Doc.GetElement(id) as Level;
                     SetDoubleParameter(0, levelCheck.get_Parameter(AreaParameterUtil.GuidBRAb));
                 }
 
-                level_BRA_b_handled = new List<ElementId>();
+                levelsHandled = new List<ElementId>();
                 // Common areas come from all rooms, including linked ones, whether or not they
                 // belong to a zone.
                 var areaFiltered = GetRoomsFiltered(rooms, "Fellesfunksjoner");
-                var filtered1 = areaFiltered.GroupBy(t => t.Level.Name);
+                var commonAreasByLevel = areaFiltered.GroupBy(t => t.Level.Name);
                 double totalArea_Common = 0;
-                foreach (var group in filtered1)
+                foreach (var group in commonAreasByLevel)
                 {
                     double areaByLevel = group.Sum(t => t.Area);
                     totalArea_Common += areaByLevel;
@@ -257,24 +257,24 @@ namespace XLoader.Areas
                     if (levelCheck != null)
                     {
                         SetDoubleParameter(areaByLevel, levelCheck.get_Parameter(AreaParameterUtil.GuidCommonArea));
-                        level_BRA_b_handled.Add(levelCheck.Id);
+                        levelsHandled.Add(levelCheck.Id);
                     }
                     else
                     { levelNamesMissing.Add(group.Key); }
                 }
 
-                foreach (var id in levels.Select(t => t.Id).Except(level_BRA_b_handled))
+                foreach (var id in levels.Select(t => t.Id).Except(levelsHandled))
                 {
                     var levelCheck = Doc.GetElement(id) as Level;
                     SetDoubleParameter(0, levelCheck.get_Parameter(AreaParameterUtil.GuidCommonArea));
                 }
 
-                level_BRA_b_handled = new List<ElementId>();
+                levelsHandled = new List<ElementId>();
                 // Area elements come only from the host schedule, so their level ids can be
                 // resolved directly in Doc.
-                var filtered2 = areas.GroupBy(t => t.Level.Id);
+                var areasByLevel = areas.GroupBy(t => t.Level.Id);
                 double totalArea_Open = 0;
-                foreach (var group in filtered2)
+                foreach (var group in areasByLevel)
                 {
                     double areaByLevel = group.Sum(t => t.Area);
                     totalArea_Open += areaByLevel;
@@ -282,10 +282,10 @@ namespace XLoader.Areas
                     // The per-level sum of all Area elements is written to the BRAi parameter and
                     // added to totalArea_Open.
                     SetDoubleParameter(areaByLevel, levelCheck.get_Parameter(AreaParameterUtil.GuidBRAi));
-                    level_BRA_b_handled.Add(levelCheck.Id);
+                    levelsHandled.Add(levelCheck.Id);
                 }
 
-                foreach (var id in levels.Select(t => t.Id).Except(level_BRA_b_handled))
+                foreach (var id in levels.Select(t => t.Id).Except(levelsHandled))
                 {
                     var levelCheck = Doc.GetElement(id) as Level;
                     SetDoubleParameter(0, levelCheck.get_Parameter(AreaParameterUtil.GuidBRAi));
@@ -341,10 +341,10 @@ namespace XLoader.Areas
         /// <summary>
         /// Returns 0 when no element has the name. Unnamed elements are ignored.
         /// </summary>
-        internal double GetBTA_Areas(IEnumerable<SpatialElement> area, string toFind)
+        internal double GetBTA_Areas(IEnumerable<SpatialElement> areas, string toFind)
         {
             double toReturn = 0;
-            foreach (var a in area)
+            foreach (var a in areas)
             {
                 string areaName = a.get_Parameter(BuiltInParameter.ROOM_NAME).AsString();
                 if (string.IsNullOrEmpty(areaName)) { continue; }
@@ -412,7 +412,7 @@ namespace XLoader.Areas
         {
             ElementFilter filter = new ElementClassFilter(typeof(Level));
             FilteredElementCollector collector = new FilteredElementCollector(document);
-            var levels = collector.WherePasses(filter).ToList().Cast<Level>().ToList();
+            var levels = collector.WherePasses(filter).Cast<Level>().ToList();
             // Only levels flagged as building storeys receive per-level totals or resets.
             return levels.Where(t => IsBuildingStory(t)).ToList();
             
@@ -428,19 +428,18 @@ namespace XLoader.Areas
         }
 
         /// <summary>
-        /// Despite the variable name, the match is made on the ZoneCategory parameter, and it is
-        /// exact and case-sensitive.
+        /// The match is made on the ZoneCategory parameter, and it is exact and case-sensitive.
         /// </summary>
         internal List<SpatialElement> GetRoomsFiltered(List<SpatialElement> roomsInZone, string toFilter)
         {
             List<SpatialElement> roomList = new List<SpatialElement>();
             foreach (SpatialElement s in roomsInZone)
             {
-                Parameter param_ZoneName = s.get_Parameter(AreaParameterUtil.GuidZoneCategory);
+                Parameter param_ZoneCategory = s.get_Parameter(AreaParameterUtil.GuidZoneCategory);
                 // If any room lacks the parameter, the rooms collected so far are returned and the
                 // rest are not examined.
-                if (param_ZoneName == null) { return roomList; }
-                string roomZone = param_ZoneName.AsString();
+                if (param_ZoneCategory == null) { return roomList; }
+                string roomZone = param_ZoneCategory.AsString();
                 if (string.IsNullOrEmpty(roomZone)) { continue; }
 
                 if (roomZone == toFilter) { roomList.Add(s); }
@@ -490,9 +489,7 @@ namespace XLoader.Areas
             if (string.IsNullOrEmpty(areaName) || regions.Count == 0) { return new List<FilledRegion>(); }
 
             // Matching is the same exact, case-sensitive rule as for rooms.
-            var returnValue = regions.Where(t => t.get_Parameter(AreaParameterUtil.GuidZoneName).AsString() == areaName).ToList(); 
-
-            return returnValue; 
+            return regions.Where(t => t.get_Parameter(AreaParameterUtil.GuidZoneName).AsString() == areaName).ToList();
         }
 
         internal double GetRegionArea(List<FilledRegion> regions)
@@ -515,7 +512,7 @@ namespace XLoader.Areas
                 .OfClass(typeof(SpatialElement)).Cast<SpatialElement>()
                 .Where(t => t.Location != null).Where(t => t.Area > 0);
 
-            List<SpatialElement> rooms = new List<SpatialElement>();
+            List<SpatialElement> spatialElements = new List<SpatialElement>();
             foreach (var s in roomsOrAreas)
             {
                 var checkDesignOption = s.DesignOption;
@@ -530,18 +527,18 @@ namespace XLoader.Areas
                 {
                     if (s is Room)
                     {
-                        rooms.Add((s as Room));
+                        spatialElements.Add(s);
                     }
                 }
                 else
                 {
                     if (s is Area)
                     {
-                        rooms.Add((s as Area));
+                        spatialElements.Add(s);
                     }
                 }
             }
-            return rooms;
+            return spatialElements;
         }
 
         /// <summary>

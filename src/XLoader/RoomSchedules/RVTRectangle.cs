@@ -284,17 +284,17 @@ namespace XLoader.RoomSchedules
         {
             if (c1 == null || c2 == null)
                 return 0;
-            int num = getX ? 0 : 1;
-            double v1 = c1.GetEndPoint(0)[num];
-            double v2 = c1.GetEndPoint(1)[num];
-            double v3 = c2.GetEndPoint(0)[num];
-            double v4 = c2.GetEndPoint(1)[num];
+            int axis = getX ? 0 : 1;
+            double v1 = c1.GetEndPoint(0)[axis];
+            double v2 = c1.GetEndPoint(1)[axis];
+            double v3 = c2.GetEndPoint(0)[axis];
+            double v4 = c2.GetEndPoint(1)[axis];
 
             var list = new List<double>() { v1, v2, v3, v4 };
 
             if (getMax)
-                return list.Max(s => s);
-            return list.Min(s => s);
+                return list.Max();
+            return list.Min();
         }
 
         double GetDiagonalLength(double uvX, double uvY)

@@ -90,7 +90,7 @@ namespace XLoader.RoomSchedules
             base.Name = "ScheduleSheets";
             Text = "Create Schedule Sheets";
             base.FormClosing += new System.Windows.Forms.FormClosingEventHandler(ScheduleSheets_FormClosing);
-            base.Load += new System.EventHandler(TypeDrawings_Load);
+            base.Load += new System.EventHandler(ScheduleSheets_Load);
             base.ResumeLayout(false);
             base.PerformLayout();
         }

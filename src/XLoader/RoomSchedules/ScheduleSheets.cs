@@ -46,10 +46,10 @@ namespace XLoader.RoomSchedules
                 return;
             }
             ICollection<ElementId> nonControlledTemplateParameterIds = template.GetNonControlledTemplateParameterIds();
-            ElementId elementId = new ElementId(BuiltInParameter.SCHEDULE_FILTER_PARAM);
+            ElementId filterParameterId = new ElementId(BuiltInParameter.SCHEDULE_FILTER_PARAM);
             // The filter parameter must be one the template leaves uncontrolled, so that each copy
             // can keep its own filter value.
-            if (!nonControlledTemplateParameterIds.Contains(elementId))
+            if (!nonControlledTemplateParameterIds.Contains(filterParameterId))
             {
                 TaskDialog.Show("Oops", "Schedule view template cannot control schedule filters");
                 return;
@@ -59,10 +59,10 @@ namespace XLoader.RoomSchedules
             ElementCategoryFilter filter = new ElementCategoryFilter(BuiltInCategory.OST_TitleBlocks);
             // The title block is used only when the sheet has exactly one; otherwise it stays null
             // and Create passes -1 as its type id.
-            IList<ElementId> elements = SheetTemplate.GetDependentElements(filter);
-            if(elements.Count == 1)
+            IList<ElementId> titleblockIds = SheetTemplate.GetDependentElements(filter);
+            if(titleblockIds.Count == 1)
             {
-                Titleblock = Doc.GetElement(elements[0]) as FamilyInstance;
+                Titleblock = Doc.GetElement(titleblockIds[0]) as FamilyInstance;
             }
 
             // Creating a placeholder needs an open transaction. Rolling it back removes the
@@ -93,12 +93,12 @@ namespace XLoader.RoomSchedules
             // The collector is limited to elements owned by the sheet view.
             foreach (var ssi in new FilteredElementCollector(Doc, vs.Id).WhereElementIsNotElementType().WherePasses(classFilter))
             {
-                if(ssi is ScheduleSheetInstance ssi2 && !ssi2.IsTitleblockRevisionSchedule)
+                if(ssi is ScheduleSheetInstance scheduleInstance && !scheduleInstance.IsTitleblockRevisionSchedule)
                 {
-                    schedules.Add(ssi2);
+                    schedules.Add(scheduleInstance);
                 }
             }
-            if(schedules.Count() != 1)
+            if(schedules.Count != 1)
             {
                 return false;
             }
@@ -115,7 +115,7 @@ namespace XLoader.RoomSchedules
             if(ViewScheduleTemplate != null)
             {
                 IEnumerable<ElementId> fields = ViewScheduleTemplate.Definition.GetSchedulableFields().Select(t => t.ParameterId);
-                var intersection = new List<ElementId>();
+                var textParameterIds = new List<ElementId>();
                 foreach (var item in fields)
                 {
                     // Negative ids are built-in parameters. Only those stored as strings are kept,
@@ -129,7 +129,7 @@ namespace XLoader.RoomSchedules
                             {
                                 continue;
                             }
-                            intersection.Add(new ElementId(biParam));
+                            textParameterIds.Add(new ElementId(biParam));
                             continue;
                         }
                         catch 
@@ -158,15 +158,15 @@ namespace XLoader.RoomSchedules
                             {
                                 continue;
                             }
-                            intersection.Add(item);
+                            textParameterIds.Add(item);
                         }
                         
                     }
                 }
                 // The same parameter can come from more than one schedulable field, so duplicates
                 // are removed before labels are made.
-                intersection = intersection.Distinct().ToList();
-                foreach (var item in intersection)
+                textParameterIds = textParameterIds.Distinct().ToList();
+                foreach (var item in textParameterIds)
                 {
                     // -1 is the invalid element id, so only real built-in parameters take the
                     // built-in label here.
@@ -240,7 +240,7 @@ namespace XLoader.RoomSchedules
 
             var creator = new FilteredScheduleCreator(Doc, settings);
             
-            if (!creator.GetImageFolder(out string val))
+            if (!creator.GetImageFolder(out _))
             {
                 var warning = "Cannot find the image folder." +
                     Environment.NewLine +
@@ -281,7 +281,7 @@ namespace XLoader.RoomSchedules
             Close();
         }
 
-        private void TypeDrawings_Load(object sender, EventArgs e)
+        private void ScheduleSheets_Load(object sender, EventArgs e)
         {
             // Runs after the constructor has set the template fields that the list depends on.
             InitParameterDropDown();

@@ -85,14 +85,13 @@ namespace XLoader.Zone
                 return;
             }
 
-            var gsCur = list.Where(t => t.LinkId == toMatch);
+            var matches = list.Where(t => t.LinkId == toMatch);
             int idx = 0;
-            if (gsCur.Any())
+            if (matches.Any())
             {
-                idx = list.IndexOf(gsCur.First());
+                idx = list.IndexOf(matches.First());
                 idx = idx < 0 ? 0 : idx;
             }
-            var selectedName = list[idx].Name;
             control.SelectedIndex = idx;
         }
 
@@ -110,14 +109,13 @@ namespace XLoader.Zone
                 return;
             }
 
-            var gsCur = list.Where(t => t.ElementFilterId != -1L).Where(t => t.ElementFilterId == toMatch);
+            var matches = list.Where(t => t.ElementFilterId != -1L).Where(t => t.ElementFilterId == toMatch);
             int idx = 0;
-            if (gsCur.Any())
+            if (matches.Any())
             {
-                idx = list.IndexOf(gsCur.First());
+                idx = list.IndexOf(matches.First());
                 idx = idx < 0 ? 0 : idx;
             }
-            var selectedName = list[idx].Name;
             control.SelectedIndex = idx;
         }
 
@@ -161,16 +159,11 @@ namespace XLoader.Zone
 
             var list = new List<XElementFilterItem>();
 
-            BuiltInCategory bic = (BuiltInCategory)(-1);
             foreach (ParameterFilterElement pfe in all)
             {
                 var categories = pfe.GetCategories();
                 if (categories.Count == 1)
                 {
-                    var category = categories.First();
-                    if ((long)bic == -1)
-                        bic = (BuiltInCategory)category.Value;
-
                     Category cat = Category.GetCategory(ElemDoc, categories.First());
                     // Levels are not a model category, so they need their own check to be listed.
                     if (cat.Id == new ElementId(BuiltInCategory.OST_Levels))
@@ -229,8 +222,8 @@ namespace XLoader.Zone
             ZoneStorageEx zoneStorageEx = new ZoneStorageEx();
             // Combo items are ZoneHeight values, so the cast matches what the constructor added.
             zoneStorageEx.SpatialHeight = (ZoneHeight)cbZoneHeight.SelectedItem;
-            var zone_filter = cbZones.SelectedItem as XElementFilterItem;
-            zoneStorageEx.ZoneFilter = zone_filter.ElementFilterId;
+            var zoneFilter = cbZones.SelectedItem as XElementFilterItem;
+            zoneStorageEx.ZoneFilter = zoneFilter.ElementFilterId;
 
             SpatialDivisionCalculator calculator = new SpatialDivisionCalculator(Uiapp, zoneStorageEx);
             calculator.Visualize(rooms, revitTransform);
@@ -241,29 +234,29 @@ namespace XLoader.Zone
         /// Turns the host's saved filter into a filter usable against ZoneDoc; for a link, the
         /// parameter rule is rebuilt through LinkedElementFilterUtil.
         /// </summary>
-        List<Element> GetZones(RevitLinkInstance rli, XElementFilterItem zone_filter)
+        List<Element> GetZones(RevitLinkInstance rli, XElementFilterItem zoneFilter)
         {
             var elementsList = new List<Element>();
 
-            if (zone_filter.ElementFilterId == -1L)
+            if (zoneFilter.ElementFilterId == -1L)
                 return elementsList;
 
-            ElementFilter efinal = null;
+            ElementFilter finalFilter = null;
 
             // The filter id always refers to the host document, so it is looked up in ElemDoc, not
             // ZoneDoc.
-            ElementId efilter = new ElementId(zone_filter.ElementFilterId);
-            Element efilter_element = ElemDoc.GetElement(efilter);
-            if (efilter_element == null)
+            ElementId efilter = new ElementId(zoneFilter.ElementFilterId);
+            Element filterElement = ElemDoc.GetElement(efilter);
+            if (filterElement == null)
                 return elementsList;
 
             ICollection<ElementId> categories = new List<ElementId>();
             var elf = new LinkedElementFilterUtil(ElemDoc, ZoneDoc);
             ElementMulticategoryFilter elNewFilter = null;
 
-            if (efilter_element is ParameterFilterElement)
+            if (filterElement is ParameterFilterElement)
             {
-                ParameterFilterElement pfe = efilter_element as ParameterFilterElement;
+                ParameterFilterElement pfe = filterElement as ParameterFilterElement;
                 categories = pfe.GetCategories();
                 ElementFilter pfilter = pfe.GetElementFilter();
 
@@ -271,22 +264,22 @@ namespace XLoader.Zone
                 {
                     elNewFilter = new ElementMulticategoryFilter(categories);
                     // A filter of categories alone has no rules, so its categories are the filter.
-                    efinal = pfilter == null ? (ElementFilter)elNewFilter : new LogicalAndFilter(pfilter, elNewFilter);
+                    finalFilter = pfilter == null ? (ElementFilter)elNewFilter : new LogicalAndFilter(pfilter, elNewFilter);
                 }
                 else
                 {
                     ElementLogicalFilter lFilter;
-                    // If the filter cannot be mapped to the link, efinal stays null and no zones
+                    // If the filter cannot be mapped to the link, finalFilter stays null and no zones
                     // are returned.
                     if (elf.GetLinkedElementsByFilter(pfilter, out lFilter))
                     {
                         elNewFilter = new ElementMulticategoryFilter(categories);
-                        efinal = new LogicalAndFilter(lFilter, elNewFilter);
+                        finalFilter = new LogicalAndFilter(lFilter, elNewFilter);
                     }
                 }
             }
 
-            if (efinal == null)
+            if (finalFilter == null)
                 return elementsList;
 
             // Level filters skip the filter and return every level in ZoneDoc, lowest elevation
@@ -297,7 +290,7 @@ namespace XLoader.Zone
             }
             else
             {
-                return GetZones(ZoneDoc, efinal);
+                return GetZones(ZoneDoc, finalFilter);
             }
         }
 
@@ -350,7 +343,7 @@ namespace XLoader.Zone
             this.Close();
         }
 
-        void cbLLinks_SelectedIndexChanged(object sender, EventArgs e)
+        void cbLinks_SelectedIndexChanged(object sender, EventArgs e)
         {
             SetDocument();
         }
@@ -406,7 +399,7 @@ namespace XLoader.Zone
             this.cbLinks.Name = "cbLinks";
             this.cbLinks.Size = new System.Drawing.Size(342, 21);
             this.cbLinks.TabIndex = 0;
-            this.cbLinks.SelectedIndexChanged += new System.EventHandler(this.cbLLinks_SelectedIndexChanged);
+            this.cbLinks.SelectedIndexChanged += new System.EventHandler(this.cbLinks_SelectedIndexChanged);
             // 
             // label1
             // 
