@@ -209,9 +209,9 @@ BuiltInCategory.OST_Wire,
         public static Line CreateIntersectLine(XYZ p, XYZ v)
         {
             Transform transform = Transform.CreateTranslation(v * 1000.0);
-            XYZ p2 = transform.Inverse.OfPoint(p);
-            XYZ p3 = transform.OfPoint(p);
-            return Line.CreateBound(p2, p3);
+            XYZ start = transform.Inverse.OfPoint(p);
+            XYZ end = transform.OfPoint(p);
+            return Line.CreateBound(start, end);
         }
         /// <summary>
         /// Reorders the list in place so each curve starts where the previous one ends, within
@@ -227,11 +227,11 @@ BuiltInCategory.OST_Wire,
                 // against the first, so an open chain is also accepted.
                 XYZ endPoint = curves[i].GetEndPoint(1);
                 // The last curve has no successor to find, so it always passes the check.
-                bool flag = i + 1 >= count;
+                bool found = i + 1 >= count;
                 for (int j = i + 1; j < count; j++)
                 {
-                    double num = curves[j].GetEndPoint(0).DistanceTo(endPoint);
-                    if (0.005208333333333333 > num)
+                    double distance = curves[j].GetEndPoint(0).DistanceTo(endPoint);
+                    if (_sixteenth > distance)
                     {
                         // The match is pulled into slot i+1 by a swap. The curves already placed
                         // before i+1 keep their order.
@@ -241,13 +241,13 @@ BuiltInCategory.OST_Wire,
                             curves[i + 1] = curves[j];
                             curves[j] = curve;
                         }
-                        flag = true;
+                        found = true;
                         break;
                     }
                     // When a curve meets the chain at its end point instead of its start, it goes
                     // in reversed, so every curve in the result runs the same way.
-                    num = curves[j].GetEndPoint(1).DistanceTo(endPoint);
-                    if (0.005208333333333333 > num)
+                    distance = curves[j].GetEndPoint(1).DistanceTo(endPoint);
+                    if (_sixteenth > distance)
                     {
                         if (i + 1 == j)
                         {
@@ -259,13 +259,13 @@ BuiltInCategory.OST_Wire,
                             curves[i + 1] = CreateReversedCurve(curves[j]);
                             curves[j] = curve;
                         }
-                        flag = true;
+                        found = true;
                         break;
                     }
                 }
                 // If no later curve touches the current end, the chain is broken. The method
                 // throws, and the list stays partly reordered.
-                if (!flag)
+                if (!found)
                 {
                     throw new Exception("SortCurvesContiguous: non-contiguous input curves");
                 }
@@ -309,49 +309,49 @@ BuiltInCategory.OST_Wire,
             {
                 return null;
             }
-            double[] array = new double[]
+            double[] xValues = new double[]
             {
                 bbox.Min.X,
                 bbox.Max.X
             };
-            double[] array2 = new double[]
+            double[] yValues = new double[]
             {
                 bbox.Min.Y,
                 bbox.Max.Y
             };
-            double[] array3 = new double[]
+            double[] zValues = new double[]
             {
                 bbox.Min.Z,
                 bbox.Max.Z
             };
             // The minimums start at MaxValue and the maximums at MinValue, so the first corner
             // sets both.
-            double num = double.MaxValue;
-            double num2 = num;
-            double num3 = num;
-            double num4 = double.MinValue;
-            double num5 = num4;
-            double num6 = num4;
+            double minZ = double.MaxValue;
+            double minX = minZ;
+            double minY = minZ;
+            double maxZ = double.MinValue;
+            double maxX = maxZ;
+            double maxY = maxZ;
             for (int i = 0; i < 2; i++)
             {
                 for (int j = 0; j < 2; j++)
                 {
                     for (int k = 0; k < 2; k++)
                     {
-                        XYZ xYZ = bbox.Transform.OfPoint(new XYZ(array[i], array2[j], array3[k]));
-                        num2 = Math.Min(num2, xYZ.X);
-                        num3 = Math.Min(num3, xYZ.Y);
-                        num = Math.Min(num, xYZ.Z);
-                        num5 = Math.Max(num5, xYZ.X);
-                        num6 = Math.Max(num6, xYZ.Y);
-                        num4 = Math.Max(num4, xYZ.Z);
+                        XYZ point = bbox.Transform.OfPoint(new XYZ(xValues[i], yValues[j], zValues[k]));
+                        minX = Math.Min(minX, point.X);
+                        minY = Math.Min(minY, point.Y);
+                        minZ = Math.Min(minZ, point.Z);
+                        maxX = Math.Max(maxX, point.X);
+                        maxY = Math.Max(maxY, point.Y);
+                        maxZ = Math.Max(maxZ, point.Z);
                     }
                 }
             }
             return new BoundingBoxXYZ
             {
-                Max = new XYZ(num5, num6, num4),
-                Min = new XYZ(num2, num3, num)
+                Max = new XYZ(maxX, maxY, maxZ),
+                Min = new XYZ(minX, minY, minZ)
             };
         }
         
@@ -370,12 +370,9 @@ BuiltInCategory.OST_Wire,
                 // The document's area and volume settings choose the boundary location. The next
                 // check overrides it to Center for the two categories tested.
                 SpatialElementBoundaryOptions spatialElementBoundaryOptions = GetSpatialElementBoundaryOptions(spatialElement);
-                unchecked
+                if (zone.Category.Id == new ElementId((BuiltInCategory)(-2000160L)) || zone.Category.Id == new ElementId((BuiltInCategory)(-2003600L)))
                 {
-                    if (zone.Category.Id == new ElementId((BuiltInCategory)(-2000160L)) || zone.Category.Id == new ElementId((BuiltInCategory)(-2003600L)))
-                    {
-                        spatialElementBoundaryOptions.SpatialElementBoundaryLocation = SpatialElementBoundaryLocation.Center;
-                    }
+                    spatialElementBoundaryOptions.SpatialElementBoundaryLocation = SpatialElementBoundaryLocation.Center;
                 }
                 // If the boundary cannot be computed for a spatial element, the method returns
                 // false. It does not fall back to the solid-geometry path.
@@ -398,8 +395,8 @@ BuiltInCategory.OST_Wire,
                 BuildingPad buildingPad = zone as BuildingPad;
                 if (buildingPad != null)
                 {
-                    IList<CurveLoop> boundary2 = buildingPad.GetBoundary();
-                    loop = boundary2[0];
+                    IList<CurveLoop> padBoundary = buildingPad.GetBoundary();
+                    loop = padBoundary[0];
                     return true;
                 }
                 Level level = zone as Level;
@@ -416,10 +413,7 @@ BuiltInCategory.OST_Wire,
                 }
                 // When there are several solids, the one with the largest volume is taken as the
                 // zone's body.
-                PlanarFace bottomFace = GetBottomFace(list.OrderBy(new Func<Solid, double>(delegate(Solid t)
-                {
-                    return t.Volume;
-                })).Last<Solid>());
+                PlanarFace bottomFace = GetBottomFace(list.OrderBy(t => t.Volume).Last());
                 if (bottomFace == null)
                 {
                     return false;
@@ -477,7 +471,7 @@ BuiltInCategory.OST_Wire,
             }
             level.GetCurvesInView(DatumExtentType.ViewSpecific, view);
             level.GetCurvesInView(DatumExtentType.Model, view);
-            IList<CurveLoop> edgesAsCurveLoops = ((geometryElement.Where((GeometryObject t) => t is Solid).FirstOrDefault<GeometryObject>() as Solid).Faces[0] as PlanarFace).GetEdgesAsCurveLoops();
+            IList<CurveLoop> edgesAsCurveLoops = ((geometryElement.Where(t => t is Solid).FirstOrDefault() as Solid).Faces[0] as PlanarFace).GetEdgesAsCurveLoops();
             if (edgesAsCurveLoops != null && edgesAsCurveLoops.Count > 0)
             {
                 loop = edgesAsCurveLoops[0];
@@ -492,9 +486,9 @@ BuiltInCategory.OST_Wire,
         /// </summary>
         public static IList<RevitLinkInstance> GetRVTLinkedInstances(Document doc)
         {
-            IEnumerable<RevitLinkInstance> source = (from RevitLinkInstance e in new FilteredElementCollector(doc).OfClass(typeof(RevitLinkInstance)) select e);
+            IEnumerable<RevitLinkInstance> linkInstances = new FilteredElementCollector(doc).OfClass(typeof(RevitLinkInstance)).Cast<RevitLinkInstance>();
             IList<RevitLinkInstance> list = new List<RevitLinkInstance>();
-            foreach (RevitLinkInstance revitLinkInstance in source)
+            foreach (RevitLinkInstance revitLinkInstance in linkInstances)
             {
                 if (revitLinkInstance.GetLinkDocument() != null)
                 {
@@ -669,9 +663,9 @@ BuiltInCategory.OST_Wire,
                 GeometryInstance geometryInstance = geometryObject as GeometryInstance;
                 if (null != geometryInstance)
                 {
-                    foreach (GeometryObject geometryObject2 in geometryInstance.GetInstanceGeometry())
+                    foreach (GeometryObject instanceObject in geometryInstance.GetInstanceGeometry())
                     {
-                        Solid solid = geometryObject2 as Solid;
+                        Solid solid = instanceObject as Solid;
                         if (!(solid == null) && !IsZero(solid.Volume))
                         {
                             list.Add(solid);
@@ -680,10 +674,10 @@ BuiltInCategory.OST_Wire,
                 }
                 else
                 {
-                    Solid solid2 = geometryObject as Solid;
-                    if (!(solid2 == null) && !IsZero(solid2.Volume))
+                    Solid solid = geometryObject as Solid;
+                    if (!(solid == null) && !IsZero(solid.Volume))
                     {
-                        list.Add(solid2);
+                        list.Add(solid);
                     }
                 }
             }
@@ -703,10 +697,10 @@ BuiltInCategory.OST_Wire,
             {
                 return false;
             }
-            object obj = source.Value;
-            if (obj == null)
+            object sourceValue = source.Value;
+            if (sourceValue == null)
             {
-                obj = string.Empty;
+                sourceValue = string.Empty;
             }
             if (!GetParameter(element, target.ParameterKey, out Parameter parameter))
             {
@@ -716,64 +710,64 @@ BuiltInCategory.OST_Wire,
             {
                 // A long value aimed at a text parameter is read as an element id, and the
                 // element's name is written. A missing element returns false.
-                if (obj is long)
+                if (sourceValue is long)
                 {
-                    long num = (long)obj;
-                    ElementId elementId = new ElementId(num);
-                    Element element2 = element.Document.GetElement(elementId);
-                    if (element2 == null)
+                    long id = (long)sourceValue;
+                    ElementId elementId = new ElementId(id);
+                    Element namedElement = element.Document.GetElement(elementId);
+                    if (namedElement == null)
                     {
                         return false;
                     }
-                    return SharedParameterFactory.SetStringParameter(element2.Name, parameter, false);
+                    return SharedParameterFactory.SetStringParameter(namedElement.Name, parameter, false);
                 }
                 // A double value aimed at a text parameter is read as a length in internal feet.
                 // It is converted to the document's length unit and rounded to a whole number.
                 // With millimetres, 3.28084 ft becomes "1000".
-                if (obj is double)
+                if (sourceValue is double)
                 {
-                    double num2 = (double)obj;
+                    double feet = (double)sourceValue;
                     FormatOptions formatOptions = element.Document.GetUnits().GetFormatOptions(SpecTypeId.Length);
-                    double num3 = UnitUtils.ConvertFromInternalUnits(num2, formatOptions.GetUnitTypeId());
-                    num3 = Math.Round(num3, 0);
-                    return SharedParameterFactory.SetStringParameter(num3.ToString(), parameter, false);
+                    double rounded = UnitUtils.ConvertFromInternalUnits(feet, formatOptions.GetUnitTypeId());
+                    rounded = Math.Round(rounded, 0);
+                    return SharedParameterFactory.SetStringParameter(rounded.ToString(), parameter, false);
                 }
-                return SharedParameterFactory.SetStringParameter(obj.ToString(), parameter, false);
+                return SharedParameterFactory.SetStringParameter(sourceValue.ToString(), parameter, false);
 
             }
             else if (parameter.StorageType == StorageType.Integer)
             {
-                if (obj is int)
+                if (sourceValue is int)
                 {
-                    int num4 = (int)obj;
-                    return SharedParameterFactory.SetIntParameter(num4, parameter, false);
+                    int intValue = (int)sourceValue;
+                    return SharedParameterFactory.SetIntParameter(intValue, parameter, false);
                 }
                 // Values that are not ints are parsed from their text. Text that cannot be parsed
                 // returns false and writes nothing.
-                int num5;
-                return int.TryParse(obj.ToString(), out num5) && SharedParameterFactory.SetIntParameter(num5, parameter, false);
+                int parsedInt;
+                return int.TryParse(sourceValue.ToString(), out parsedInt) && SharedParameterFactory.SetIntParameter(parsedInt, parameter, false);
 
             }
             else if (parameter.StorageType == StorageType.Double)
             {
-                if (obj is double)
+                if (sourceValue is double)
                 {
-                    double num6 = (double)obj;
-                    return SharedParameterFactory.SetDoubleParameter(num6, parameter, false);
+                    double doubleValue = (double)sourceValue;
+                    return SharedParameterFactory.SetDoubleParameter(doubleValue, parameter, false);
                 }
-                double num7;
-                return double.TryParse(obj.ToString(), out num7) && SharedParameterFactory.SetDoubleParameter(num7, parameter, false);
+                double parsedDouble;
+                return double.TryParse(sourceValue.ToString(), out parsedDouble) && SharedParameterFactory.SetDoubleParameter(parsedDouble, parameter, false);
             }
-            else if (parameter.StorageType == StorageType.ElementId && obj is long)
+            else if (parameter.StorageType == StorageType.ElementId && sourceValue is long)
             {
-                long num = (long)obj;
+                long id = (long)sourceValue;
                 // Negative ids are refused here, so ids below zero cannot be written through this
                 // path.
-                if (num < 0L)
+                if (id < 0L)
                 {
                     return false;
                 }
-                ElementId value = new ElementId(num);
+                ElementId value = new ElementId(id);
                 bool result = false;
                 try
                 {
@@ -866,28 +860,16 @@ BuiltInCategory.OST_Wire,
         /// </summary>
         public static BoundingBoxXYZ GetCurveLoopBounds(CurveLoop loop, double height = 0.0)
         {
-            List<XYZ> source = loop.ToPoints();
-            IOrderedEnumerable<double> source2 = from t in source.Select(new Func<XYZ, double>((XYZ t) => t.X))
-                                                 orderby t
-                                                 select t;
-            IOrderedEnumerable<double> source3 = from t in source.Select(new Func<XYZ, double>((XYZ t) => t.Y))
-                                                 orderby t
-                                                 select t;
-            IOrderedEnumerable<double> source4 = from t in source.Select(new Func<XYZ, double>((XYZ t) => t.Z))
-                                                 orderby t
-                                                 select t;
-            double x = source2.First<double>();
-            double y = source3.First<double>();
-            double z = source4.First<double>();
-            double x2 = source2.Last<double>();
-            double y2 = source3.Last<double>();
-            double z2 = source4.Last<double>() + height;
-            XYZ max = new XYZ(x, y, z);
-            XYZ min = new XYZ(x2, y2, z2);
+            List<XYZ> points = loop.ToPoints();
+            IOrderedEnumerable<double> xs = points.Select(t => t.X).OrderBy(t => t);
+            IOrderedEnumerable<double> ys = points.Select(t => t.Y).OrderBy(t => t);
+            IOrderedEnumerable<double> zs = points.Select(t => t.Z).OrderBy(t => t);
+            XYZ min = new XYZ(xs.First(), ys.First(), zs.First());
+            XYZ max = new XYZ(xs.Last(), ys.Last(), zs.Last() + height);
             return new BoundingBoxXYZ
             {
-                Min = max,
-                Max = min
+                Min = min,
+                Max = max
             };
         }
         /// <summary>
@@ -896,23 +878,19 @@ BuiltInCategory.OST_Wire,
         /// </summary>
         public static PlanarFace GetBottomFace(Solid solid)
         {
-            List<PlanarFace> list = new List<PlanarFace>();
-            List<Face> list2 = (from elem in solid.Faces.Cast<Face>()
-                                select elem).ToList<Face>();
-            for (int i = 0; i < list2.Count; i++)
+            List<PlanarFace> bottomFaces = new List<PlanarFace>();
+            List<Face> faces = solid.Faces.Cast<Face>().ToList();
+            for (int i = 0; i < faces.Count; i++)
             {
-                PlanarFace planarFace = list2[i] as PlanarFace;
+                PlanarFace planarFace = faces[i] as PlanarFace;
                 if (planarFace != null && planarFace.FaceNormal.IsAlmostEqualTo(XYZ.BasisZ.Negate()))
                 {
-                    list.Add(planarFace);
+                    bottomFaces.Add(planarFace);
                 }
             }
-            if (list.Count > 0)
+            if (bottomFaces.Count > 0)
             {
-                return list.OrderBy(new Func<PlanarFace, double>(delegate(PlanarFace t)
-                {
-                    return t.Area;
-                })).Last<PlanarFace>();
+                return bottomFaces.OrderBy(t => t.Area).Last();
             }
             return null;
         }
@@ -921,14 +899,13 @@ BuiltInCategory.OST_Wire,
         /// </summary>
         public static string ReplaceIllegalCharacters(string stringWithIllegalChar)
         {
-            string text = stringWithIllegalChar;
-            string text2 = illegalChars;
-            for (int i = 0; i < text2.Length; i++)
+            string result = stringWithIllegalChar;
+            for (int i = 0; i < illegalChars.Length; i++)
             {
-                char value2 = text2[i];
-                text = text.Replace(value2.ToString(), "_");
+                char illegalChar = illegalChars[i];
+                result = result.Replace(illegalChar.ToString(), "_");
             }
-            return text;
+            return result;
         }
         /// <summary>
         /// Returns elements of the given category in the active view that have a positive area,
@@ -937,15 +914,15 @@ BuiltInCategory.OST_Wire,
         /// </summary>
         public static IEnumerable<Element> GetRooms(UIDocument uidoc, BuiltInCategory bic)
         {
-            return from t in new FilteredElementCollector(uidoc.Document, uidoc.ActiveGraphicalView.Id).OfClass(typeof(SpatialElement)).Cast<SpatialElement>()
-                   where t.Category.Id == new ElementId(bic) select t into r where r.Area > 0.0 select r;
+            return new FilteredElementCollector(uidoc.Document, uidoc.ActiveGraphicalView.Id).OfClass(typeof(SpatialElement)).Cast<SpatialElement>()
+                .Where(t => t.Category.Id == new ElementId(bic)).Where(r => r.Area > 0.0);
         }
         public static IEnumerable<Element> GetElementTypes(Document doc, ElementId idView, ElementMulticategoryFilter filter)
         {
-            IEnumerable<ElementId> collection = (from t in new FilteredElementCollector(doc, idView).WhereElementIsNotElementType().WherePasses(filter)
-                                                 select t.GetTypeId()).Distinct<ElementId>();
+            IEnumerable<ElementId> typeIds = new FilteredElementCollector(doc, idView).WhereElementIsNotElementType().WherePasses(filter)
+                .Select(t => t.GetTypeId()).Distinct();
             List<Element> list = new List<Element>();
-            foreach (ElementId id in collection)
+            foreach (ElementId id in typeIds)
             {
                 ElementType elementType = doc.GetElement(id) as ElementType;
                 if (elementType != null)
@@ -965,47 +942,37 @@ BuiltInCategory.OST_Wire,
             rooms = new List<Element>();
             bic = (BuiltInCategory)(-1L);
             ICollection<ElementId> elementIds = uidoc.Selection.GetElementIds();
-            if (!elementIds.Any<ElementId>())
+            if (!elementIds.Any())
             {
                 return false;
             }
             BuiltInCategory builtInCategory = (BuiltInCategory)(-1L);
-            using (IEnumerator<ElementId> enumerator = elementIds.GetEnumerator())
+            foreach (ElementId id in elementIds)
             {
-                while (enumerator.MoveNext())
+                Element element = uidoc.Document.GetElement(id);
+                if (element != null && element.Category != null)
                 {
-                    ElementId id = enumerator.Current;
-                    Element element = uidoc.Document.GetElement(id);
-                    if (element != null && element.Category != null)
+                    if (element.Category.Id == new ElementId((BuiltInCategory)(-2000160L)))
                     {
-                        unchecked
-                        {
-                            if (element.Category.Id == new ElementId((BuiltInCategory)(-2000160L)))
-                            {
-                                builtInCategory = (BuiltInCategory)(-2000160L);
-                                bic = builtInCategory;
-                                break;
-                            }
-                            if (element.Category.Id == new ElementId((BuiltInCategory)(-2003600L)))
-                            {
-                                builtInCategory = (BuiltInCategory)(-2003600L);
-                                bic = builtInCategory;
-                                break;
-                            }
-                        }
+                        builtInCategory = (BuiltInCategory)(-2000160L);
+                        bic = builtInCategory;
+                        break;
+                    }
+                    if (element.Category.Id == new ElementId((BuiltInCategory)(-2003600L)))
+                    {
+                        builtInCategory = (BuiltInCategory)(-2003600L);
+                        bic = builtInCategory;
+                        break;
                     }
                 }
             }
-            unchecked
+            if ((long)builtInCategory == -1L)
             {
-                if ((long)builtInCategory == -1L)
-                {
-                    return false;
-                }
+                return false;
             }
-            rooms = from t in new FilteredElementCollector(uidoc.Document, elementIds).OfClass(typeof(SpatialElement)).Cast<SpatialElement>()
-                    where t.Category.Id == new ElementId(builtInCategory) select t into r where r.Area > 0.0 select r;
-            return rooms.Any<Element>();
+            rooms = new FilteredElementCollector(uidoc.Document, elementIds).OfClass(typeof(SpatialElement)).Cast<SpatialElement>()
+                .Where(t => t.Category.Id == new ElementId(builtInCategory)).Where(r => r.Area > 0.0);
+            return rooms.Any();
         }
         /// <summary>
         /// Same as GetPreselectRooms, except the chosen category is not returned.
@@ -1014,45 +981,35 @@ BuiltInCategory.OST_Wire,
         {
             rooms = new List<Element>();
             ICollection<ElementId> elementIds = uidoc.Selection.GetElementIds();
-            if (!elementIds.Any<ElementId>())
+            if (!elementIds.Any())
             {
                 return false;
             }
             BuiltInCategory builtInCategory = (BuiltInCategory)(-1L);
-            using (IEnumerator<ElementId> enumerator = elementIds.GetEnumerator())
+            foreach (ElementId id in elementIds)
             {
-                while (enumerator.MoveNext())
+                Element element = uidoc.Document.GetElement(id);
+                if (element != null && element.Category != null)
                 {
-                    ElementId id = enumerator.Current;
-                    Element element = uidoc.Document.GetElement(id);
-                    if (element != null && element.Category != null)
+                    if (element.Category.Id == new ElementId((BuiltInCategory)(-2000160L)))
                     {
-                        unchecked
-                        {
-                            if (element.Category.Id == new ElementId((BuiltInCategory)(-2000160L)))
-                            {
-                                builtInCategory = (BuiltInCategory)(-2000160L);
-                                break;
-                            }
-                            if (element.Category.Id == new ElementId((BuiltInCategory)(-2003600L)))
-                            {
-                                builtInCategory = (BuiltInCategory)(-2003600L);
-                                break;
-                            }
-                        }
+                        builtInCategory = (BuiltInCategory)(-2000160L);
+                        break;
+                    }
+                    if (element.Category.Id == new ElementId((BuiltInCategory)(-2003600L)))
+                    {
+                        builtInCategory = (BuiltInCategory)(-2003600L);
+                        break;
                     }
                 }
             }
-            unchecked
+            if ((long)builtInCategory == -1L)
             {
-                if ((long)builtInCategory == -1L)
-                {
-                    return false;
-                }
+                return false;
             }
-            rooms = from t in new FilteredElementCollector(uidoc.Document, elementIds).OfClass(typeof(SpatialElement)).Cast<SpatialElement>()
-                    where t.Category.Id == new ElementId(builtInCategory) select t into r where r.Area > 0.0 select r;
-            return rooms.Any<Element>();
+            rooms = new FilteredElementCollector(uidoc.Document, elementIds).OfClass(typeof(SpatialElement)).Cast<SpatialElement>()
+                .Where(t => t.Category.Id == new ElementId(builtInCategory)).Where(r => r.Area > 0.0);
+            return rooms.Any();
         }
         /// <summary>
         /// Gives the display form of the value. A null parameter gives DBNull. Yes/no becomes 0 or
@@ -1070,7 +1027,7 @@ BuiltInCategory.OST_Wire,
             {
                 case StorageType.Integer:
                     {
-                        if (true == SpecTypeId.Boolean.YesNo.Equals(para.Definition.GetDataType()))
+                        if (SpecTypeId.Boolean.YesNo.Equals(para.Definition.GetDataType()))
                         {
                             if (para.AsInteger() == 1)
                             {
@@ -1083,7 +1040,7 @@ BuiltInCategory.OST_Wire,
                         }
                         else if (para.Definition.Name == "Workset")
                         {
-                            if (doc.IsWorkshared == true)
+                            if (doc.IsWorkshared)
                             {
                                 WorksetId id = doc.GetWorksetId(para.Element.Id);
                                 Workset workset = wsTable.GetWorkset(id);
@@ -1095,8 +1052,7 @@ BuiltInCategory.OST_Wire,
                             }
                             // Reached when the document is not workshared or the workset was not
                             // found, and falls back to the plain integer handling.
-                            double num;
-                            if (!double.TryParse(para.AsValueString(), out num))
+                            if (!double.TryParse(para.AsValueString(), out _))
                             {
                                 retValue = para.AsValueString();
                                 retValue = (retValue ?? string.Empty);
@@ -1108,8 +1064,7 @@ BuiltInCategory.OST_Wire,
                         }
                         else
                         {
-                            double num;
-                            if (!double.TryParse(para.AsValueString(), out num))
+                            if (!double.TryParse(para.AsValueString(), out _))
                             {
                                 retValue = para.AsValueString();
                                 retValue = (retValue ?? string.Empty);
@@ -1165,14 +1120,13 @@ BuiltInCategory.OST_Wire,
         /// integer 0, double 0.0, empty text and an invalid id. Doubles come back raw in internal
         /// units, and ids come back as ElementId instead of a name.
         /// </summary>
-        public static bool GetParameterValue2(Document doc, Parameter para, WorksetTable wsTable, out object retValue)
+        public static bool GetParameterValueIfSet(Document doc, Parameter para, WorksetTable wsTable, out object retValue)
         {
             retValue = DBNull.Value;
             if (para == null)
             {
                 return false;
             }
-            bool result;
             switch (para.StorageType)
             {
                 case StorageType.Integer:
@@ -1181,7 +1135,7 @@ BuiltInCategory.OST_Wire,
                         {
                             return false;
                         }
-                        if (true == SpecTypeId.Boolean.YesNo.Equals(para.Definition.GetDataType()))
+                        if (SpecTypeId.Boolean.YesNo.Equals(para.Definition.GetDataType()))
                         {
                             if (para.AsInteger() == 0)
                             {
@@ -1194,7 +1148,7 @@ BuiltInCategory.OST_Wire,
                         }
                         else
                         {
-                            if (para.Definition.Name == "Workset" && doc.IsWorkshared == true)
+                            if (para.Definition.Name == "Workset" && doc.IsWorkshared)
                             {
                                 WorksetId id = doc.GetWorksetId(para.Element.Id);
                                 Workset workset = wsTable.GetWorkset(id);
@@ -1205,8 +1159,7 @@ BuiltInCategory.OST_Wire,
                                 }
                                 return false;
                             }
-                            double num;
-                            if (!double.TryParse(para.AsValueString(), out num))
+                            if (!double.TryParse(para.AsValueString(), out _))
                             {
                                 string text = para.AsValueString();
                                 if (string.IsNullOrEmpty(text))
@@ -1262,11 +1215,9 @@ BuiltInCategory.OST_Wire,
                     }
                 default:
                     retValue = string.Empty;
-                    result = false;
-                    return result;
+                    return false;
             }
-            result = true;
-            return result;
+            return true;
         }
         /// <summary>
         /// Applies the same conversions as SetParameterItem, except that a text or id target takes
@@ -1296,53 +1247,53 @@ BuiltInCategory.OST_Wire,
                 }
                 else if (value is double)
                 {
-                    double num = (double)value;
+                    double feet = (double)value;
                     FormatOptions formatOptions = p.Element.Document.GetUnits().GetFormatOptions(SpecTypeId.Length);
-                    double num2 = UnitUtils.ConvertFromInternalUnits(num, formatOptions.GetUnitTypeId());
-                    num2 = Math.Round(num2, 0);
-                    return SetStringParameter(num2.ToString(), p, false);
+                    double rounded = UnitUtils.ConvertFromInternalUnits(feet, formatOptions.GetUnitTypeId());
+                    rounded = Math.Round(rounded, 0);
+                    return SetStringParameter(rounded.ToString(), p, false);
                 }
                 return SetStringParameter(value.ToString(), p, false);
             }
             else
             {
-                int num3;
+                int intValue;
                 if (p.StorageType == StorageType.Integer)
                 {
                     if (value is int)
                     {
-                        num3 = (int)value;
-                        return SetIntParameter(num3, p, false);
+                        intValue = (int)value;
+                        return SetIntParameter(intValue, p, false);
                     }
-                    return int.TryParse(value.ToString(), out num3) && SetIntParameter(num3, p, false);
+                    return int.TryParse(value.ToString(), out intValue) && SetIntParameter(intValue, p, false);
                 }
                 else if (p.StorageType == StorageType.Double)
                 {
-                    double num4;
+                    double doubleValue;
                     if (value is double)
                     {
-                        num4 = (double)value;
-                        return SetDoubleParameter(num4, p, false);
+                        doubleValue = (double)value;
+                        return SetDoubleParameter(doubleValue, p, false);
                     }
-                    return double.TryParse(value.ToString(), out num4) && SetDoubleParameter(num4, p, false);
+                    return double.TryParse(value.ToString(), out doubleValue) && SetDoubleParameter(doubleValue, p, false);
                 }
                 else
                 {
                     if (p.StorageType != StorageType.ElementId)
                         return false;
-                    ElementId elementId2 = value as ElementId;
-                    if (elementId2 == null || elementId2 == ElementId.InvalidElementId)
+                    ElementId idValue = value as ElementId;
+                    if (idValue == null || idValue == ElementId.InvalidElementId)
                     {
                         return false;
                     }
-                    if (elementId2.Value < 0L)
+                    if (idValue.Value < 0L)
                     {
                         return false;
                     }
                     bool result = false;
                     try
                     {
-                        result = SetElementIdParameter(elementId2, p, false);
+                        result = SetElementIdParameter(idValue, p, false);
                     }
                     catch
                     {
@@ -1369,10 +1320,7 @@ BuiltInCategory.OST_Wire,
                 return false;
             }
             Parameter parameter = elem.get_Parameter(defBrowserSort);
-            unchecked
-            {
-                return !(parameter.Id == new ElementId((BuiltInParameter)(-1007401L))) && parameter.Set(BrowserSort);
-            }
+            return !(parameter.Id == new ElementId((BuiltInParameter)(-1007401L))) && parameter.Set(BrowserSort);
         }
         public static Definition GetScheduleBrowserParameter(ViewSchedule schedule)
         {
@@ -1453,7 +1401,7 @@ BuiltInCategory.OST_Wire,
             {
                 return new List<ElementId>();
             }
-            return folderItems.Select((FolderItemInfo t) => t.ElementId).ToList<ElementId>();
+            return folderItems.Select(t => t.ElementId).ToList();
         }
         /// <summary>
         /// True when the vectors are equal or opposite within 1E-09. The check works
@@ -1499,8 +1447,8 @@ BuiltInCategory.OST_Wire,
         /// </summary>
         public static bool IsHorizontal(Edge e)
         {
-            XYZ xYZ = e.Evaluate(0.0);
-            return XUtils.IsHorizontal(e.Evaluate(1.0) - xYZ);
+            XYZ start = e.Evaluate(0.0);
+            return XUtils.IsHorizontal(e.Evaluate(1.0) - start);
         }
         public static bool IsHorizontal(Line l)
         {
@@ -1562,7 +1510,7 @@ BuiltInCategory.OST_Wire,
         /// With no visible name, the type name is split over two lines. The button runs
         /// type.FullName from the assembly that defines type.
         /// </summary>
-        public static bool AddPushButton(RibbonPanel panel, Type type, out PushButton pushButton, string visibleName = "", object obj = null, string tooltip = "")
+        public static bool AddPushButton(RibbonPanel panel, Type type, out PushButton pushButton, string visibleName = "", object image = null, string tooltip = "")
         {
             if (visibleName == "")
             {
@@ -1571,17 +1519,17 @@ BuiltInCategory.OST_Wire,
             PushButtonData itemData = new PushButtonData(Guid.NewGuid().ToString(), visibleName, type.Assembly.Location, type.FullName);
             pushButton = (panel.AddItem(itemData) as PushButton);
             pushButton.ToolTip = tooltip;
-            if (obj is System.Drawing.Bitmap)
+            if (image is System.Drawing.Bitmap)
             {
-                pushButton.LargeImage = GetImageSource(obj as System.Drawing.Bitmap);
+                pushButton.LargeImage = GetImageSource(image as System.Drawing.Bitmap);
             }
-            else if (obj is System.Windows.Media.Imaging.BitmapSource)
+            else if (image is System.Windows.Media.Imaging.BitmapSource)
             {
-                pushButton.LargeImage = (obj as System.Windows.Media.Imaging.BitmapSource);
+                pushButton.LargeImage = (image as System.Windows.Media.Imaging.BitmapSource);
             }
             return pushButton != null;
         }
-        public static PushButtonData CreatePushButtonData(Type type, string visibleName = "", object obj = null, string tooltip = "")
+        public static PushButtonData CreatePushButtonData(Type type, string visibleName = "", object image = null, string tooltip = "")
         {
             if (visibleName == "")
             {
@@ -1589,13 +1537,13 @@ BuiltInCategory.OST_Wire,
             }
             PushButtonData pushButtonData = new PushButtonData(Guid.NewGuid().ToString(), visibleName, type.Assembly.Location, type.FullName);
             pushButtonData.ToolTip = tooltip;
-            if (obj is System.Drawing.Bitmap)
+            if (image is System.Drawing.Bitmap)
             {
-                pushButtonData.LargeImage = GetImageSource(obj as System.Drawing.Bitmap);
+                pushButtonData.LargeImage = GetImageSource(image as System.Drawing.Bitmap);
             }
-            else if (obj is System.Windows.Media.Imaging.BitmapSource)
+            else if (image is System.Windows.Media.Imaging.BitmapSource)
             {
-                pushButtonData.LargeImage = (obj as System.Windows.Media.Imaging.BitmapSource);
+                pushButtonData.LargeImage = (image as System.Windows.Media.Imaging.BitmapSource);
             }
             return pushButtonData;
         }
@@ -1619,26 +1567,26 @@ BuiltInCategory.OST_Wire,
         /// </summary>
         public static string SplitOnFirstCapital(string inputString)
         {
-            string text = "";
-            string text2 = "";
-            bool flag = false;
-            for (int i = 0; i < inputString.Count<char>(); i++)
+            string firstLine = "";
+            string secondLine = "";
+            bool split = false;
+            for (int i = 0; i < inputString.Length; i++)
             {
-                if (flag)
+                if (split)
                 {
-                    text2 += inputString[i].ToString();
+                    secondLine += inputString[i].ToString();
                 }
                 else if (i < 3 || !char.IsUpper(inputString[i]))
                 {
-                    text += inputString[i].ToString();
+                    firstLine += inputString[i].ToString();
                 }
                 else
                 {
-                    text2 += inputString[i].ToString();
-                    flag = true;
+                    secondLine += inputString[i].ToString();
+                    split = true;
                 }
             }
-            return text + "\n" + text2;
+            return firstLine + "\n" + secondLine;
         }
         
         /// <summary>
@@ -1647,9 +1595,7 @@ BuiltInCategory.OST_Wire,
         /// </summary>
         public static RibbonPanel GetOrCreateRibbonPanel(UIControlledApplication uiapp)
         {
-            RibbonPanel ribbonPanel = (from t in uiapp.GetRibbonPanels()
-                                       where t.Name == xLabName
-                                       select t).FirstOrDefault<RibbonPanel>();
+            RibbonPanel ribbonPanel = uiapp.GetRibbonPanels().FirstOrDefault(t => t.Name == xLabName);
             if (ribbonPanel == null)
             {
                 ribbonPanel = uiapp.CreateRibbonPanel(xLabName);
@@ -1658,9 +1604,7 @@ BuiltInCategory.OST_Wire,
         }
         public static RibbonPanel GetOrCreateRibbonPanel(UIControlledApplication uiapp, string panelName)
         {
-            RibbonPanel ribbonPanel = (from t in uiapp.GetRibbonPanels()
-                                       where t.Name == panelName
-                                       select t).FirstOrDefault<RibbonPanel>();
+            RibbonPanel ribbonPanel = uiapp.GetRibbonPanels().FirstOrDefault(t => t.Name == panelName);
             if (ribbonPanel == null)
             {
                 ribbonPanel = uiapp.CreateRibbonPanel(panelName);
@@ -1673,9 +1617,7 @@ BuiltInCategory.OST_Wire,
         public static RibbonPanel GetOrCreateRibbonPanel(UIControlledApplication uiapp, string tabName, string panelName)
         {
             XUtils.GetOrCreateTab(uiapp, tabName);
-            RibbonPanel ribbonPanel = (from t in uiapp.GetRibbonPanels(tabName)
-                                       where t.Name == panelName
-                                       select t).FirstOrDefault<RibbonPanel>();
+            RibbonPanel ribbonPanel = uiapp.GetRibbonPanels(tabName).FirstOrDefault(t => t.Name == panelName);
             if (ribbonPanel == null)
             {
                 ribbonPanel = uiapp.CreateRibbonPanel(tabName, panelName);
@@ -1688,9 +1630,7 @@ BuiltInCategory.OST_Wire,
         /// </summary>
         public static bool GetOrCreateTab(UIControlledApplication uiapp, string tabName)
         {
-            Autodesk.Windows.RibbonTab ribbonTab = (from t in Autodesk.Windows.ComponentManager.Ribbon.Tabs
-                                   where t.Title == tabName
-                                   select t).FirstOrDefault<Autodesk.Windows.RibbonTab>();
+            Autodesk.Windows.RibbonTab ribbonTab = Autodesk.Windows.ComponentManager.Ribbon.Tabs.FirstOrDefault(t => t.Title == tabName);
             if (ribbonTab == null)
             {
                 uiapp.CreateRibbonTab(tabName);
